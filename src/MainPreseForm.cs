@@ -1292,6 +1292,8 @@ namespace iwb.OpenSTAGEAppPrese
         /// <param name="e"></param>
         private void MainPreseForm_Load(object sender, EventArgs e)
         {
+            // Mono はハンドル再作成（ShowInTaskbar の変更）で Load を再度発生させるため、2回目以降は何もしない
+            if (toolBox != null) return;
             try
             {
                 // loadイベント時のソフト起動ログ
@@ -1534,6 +1536,7 @@ namespace iwb.OpenSTAGEAppPrese
                 // App用制御ファイルの操作は無効
 
                 toolBox.setDisabledtAppSetting();
+                _adapterInfo = _adapterInfo ?? new AdapterInfo_prese(Point.Empty, null);
             }
         }
 
