@@ -91,10 +91,22 @@ namespace iwb.OpenSTAGEAppPreseControl
 
             addButton("開く", () => raise(OpenFileClick));
             addButton("保存", () => raise(SaveAllClick));
-            addButton("閉じる", () => raise(CloseClick, new FormClosingEventArgs(CloseReason.UserClosing, false)));
-            _btnFormTypeChange = addButton("縦横", () => btnFormTypeChange_Click(_controlType == FormType.ControlType.Vertical ? FormType.ControlType.Horizontal : FormType.ControlType.Vertical));
+            addButton("画像保存", () => raise(SaveImageClick));
+            addButton("全画像保存", () => raise(SaveAllImageClick));
+            addButton("印刷", () => raise(PrintClick));
+            addButton("拡大", () => raise(MagnifyClick));
+            addButton("縮小", () => raise(ReduceClick));
+            addButton("画像貼付", () => raise(PastedImageClick));
+            addButton("直前", () => raise(JustBeforePageClick));
             PrevPageButton = addButton("前へ", () => raise(PrevPageClick));
             NextPageButton = addButton("次へ", () => raise(NextPageClick));
+            addButton("新規", () => raise(NewPageClick));
+            addButton("ゴミ箱", () => raise(DustBoxClick));
+            addButton("図面", () => raise(DiagramClick));
+            addButton("ペン一覧", () => raise(PenListClick));
+            addButton("プレゼン", () => btnPreseMode_Click(this, EventArgs.Empty));
+            _btnFormTypeChange = addButton("縦横", () => btnFormTypeChange_Click(_controlType == FormType.ControlType.Vertical ? FormType.ControlType.Horizontal : FormType.ControlType.Vertical));
+            addButton("閉じる", () => raise(CloseClick, new FormClosingEventArgs(CloseReason.UserClosing, false)));
             toolBoxDust = new ToolBoxDust(this);
             btnFormTypeChange_Click(_controlType);
             Location = workingAreaLocation;
@@ -203,14 +215,22 @@ namespace iwb.OpenSTAGEAppPreseControl
         }
 
         public void AppSelectedEvent() { }
-        public void btnPreseMode_Click(object sender, EventArgs e) { raise(PreseModeClick); }
+        public void btnPreseMode_Click(object sender, EventArgs e)
+        {
+            if (ZCanvasProperties.CanvasState == null)
+            {
+                setDefaultButtonSelect();
+            }
+            IsPreseMode = true;
+            raise(PreseModeClick);
+        }
         public void setBtnPreseMode(bool enabled) { }
         public void setBtnFTCNotVisible() { _btnFormTypeChange.Visible = false; }
         public void setDisabledtAppSetting() { _btnFormTypeChange.BtnEnabled = false; }
         public void setBtnShapesUnSelect() { }
         public void setBtnNewPageEnabled(bool enabled) { }
         public void btnZoomInitialize() { }
-        public void setDefaultButtonSelect() { }
+        public void setDefaultButtonSelect() { ZCanvasProperties.CanvasState = new ZCanvasStatePen(); }
         public List<string> getToolBoxPenListSelected() { return new List<string>(); }
         public void m_Actions_ActionToolBoxEvent(object sender, EventArgs e) { }
         public void d_Actions_ActionDiagramEvent(object sender, EventArgs e) { }
