@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
 using System.Threading;
 using System.Windows.Forms;
+using iwb.MouseControl;
 using iwb.OpenSTAGEAppPrese;
 using iwb.OpenSTAGEAppPreseControl;
 using Xunit;
@@ -177,13 +180,32 @@ namespace OpenSTAGEAppPrese.Tests
             }
         }
 
+        /// <summary>The program's pen listener as the pen core reaches it over IPC.</summary>
+        public PenListenerRemote Core
+        {
+            get
+            {
+                if (!ChannelServices.RegisteredChannels.OfType<IpcClientChannel>().Any())
+                {
+                    ChannelServices.RegisterChannel(new IpcClientChannel(), false);
+                }
+                return (PenListenerRemote)Activator.GetObject(typeof(PenListenerRemote), "ipc://" + PenListener.PortName + "/" + PenListener.OBJECT_URI);
+            }
+        }
+
         public void Dispose()
         {
             if (_thread.IsAlive)
             {
                 try
                 {
-                    Form.BeginInvoke(new Action(() => Application.Exit()));
+                    // a program ended without its Close button still stops its pen listener
+                    PenListener listener = (PenListener)typeof(MainPreseForm).GetField("_penListener", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form);
+                    Form.BeginInvoke(new Action(() =>
+                    {
+                        if (listener != null) listener.PenListenerStop();
+                        Application.Exit();
+                    }));
                 }
                 catch (Exception)
                 {

@@ -1,4 +1,8 @@
 using System;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using System.Windows.Forms;
 
 namespace iwb.MouseControl
 {
@@ -16,10 +20,14 @@ namespace iwb.MouseControl
     public delegate void AppShownEventHandler();
 
     /// <summary>
-    /// ペンコアからの呼び出しを受信し、イベントとして通知するクラス。
+    /// ペンコアからの呼び出しを受信し、イベントとしてUIスレッドで通知するクラス。
+    /// ペンコアとは IpcChannel（ポート名は環境変数 PRESE_IPC_PORT、既定 "OpenSTAGEAppPrese"）で通信します。
     /// </summary>
     public class PenListener
     {
+        /// <summary>ペンコアが呼び出すオブジェクトのURIです。</summary>
+        public const string OBJECT_URI = "PenListener";
+
         public event PenDownEventHandler PenDownEvent;
         public event PenMoveEventHandler PenMoveEvent;
         public event PenUpEventHandler PenUpEvent;
@@ -34,16 +42,123 @@ namespace iwb.MouseControl
         public event AppShownEventHandler AppShownEvent;
 
         /// <summary>
-        /// ペンイベントを受け付けるかどうかです。
+        /// ペンイベントを受け付けるかどうかです。false の間、ペンイベントは捨てられます。
         /// </summary>
         public bool isPenReceive = false;
+
+        /// <summary>イベントを通知するUIスレッドのコントロールです。</summary>
+        private readonly Control _uiControl = new Control();
+
+        private readonly IpcServerChannel _channel;
+        private readonly PenListenerRemote _remote;
+
+        /// <summary>
+        /// コンストラクタ。UIスレッドで作成し、ペンコアからの受信を開始します。
+        /// </summary>
+        public PenListener()
+        {
+            _uiControl.CreateControl();
+            _channel = new IpcServerChannel("PenListener", PortName);
+            ChannelServices.RegisterChannel(_channel, false);
+            _remote = new PenListenerRemote(this);
+            RemotingServices.Marshal(_remote, OBJECT_URI);
+        }
+
+        /// <summary>
+        /// 受信に使うIPCのポート名です。
+        /// </summary>
+        public static string PortName
+        {
+            get { return Environment.GetEnvironmentVariable("PRESE_IPC_PORT") ?? "OpenSTAGEAppPrese"; }
+        }
 
         /// <summary>
         /// 受信を終了します。
         /// </summary>
         public void PenListenerStop()
         {
+            if (ChannelServices.GetChannel(_channel.ChannelName) == _channel)
+            {
+                RemotingServices.Disconnect(_remote);
+                ChannelServices.UnregisterChannel(_channel);
+            }
         }
+
+        /// <summary>
+        /// UIスレッドで処理を実行し、その結果を返します。
+        /// </summary>
+        internal T OnUi<T>(Func<T> func)
+        {
+            return (T)_uiControl.Invoke(func);
+        }
+
+        /// <summary>
+        /// 受け付け中ならペンイベントをUIスレッドで通知します。
+        /// </summary>
+        private void raisePen(Action raise)
+        {
+            OnUi(() =>
+            {
+                if (isPenReceive)
+                {
+                    raise();
+                }
+                return 0;
+            });
+        }
+
+        internal void PenDown(string s, string p, int x, int y) { raisePen(() => PenDownEvent(s, p, x, y)); }
+        internal void PenMove(string s, string p, int x, int y) { raisePen(() => PenMoveEvent(s, p, x, y)); }
+        internal void PenUp(string s, string p, int x, int y) { raisePen(() => PenUpEvent(s, p, x, y)); }
+        internal void Hover(string s, string p, int x, int y) { raisePen(() => HoverEvent(s, p, x, y)); }
+        internal void AppClosed() { OnUi(() => { AppClosedEvent(); return 0; }); }
+        internal int AppNotSelected() { return OnUi(() => AppNotSelectedEvent()); }
+        internal int AppSaved() { return OnUi(() => AppSavedEvent()); }
+        internal void AppSelected(string path, IntPtr coreHandle) { OnUi(() => { AppSelectedEvent(path, coreHandle); return 0; }); }
+        internal void Iconified() { OnUi(() => { IconifiedEvent(); return 0; }); }
+        internal int IsMouseEmulation(string s, string p, int x, int y) { return OnUi(() => IsMouseEmulationEvent(s, p, x, y)); }
+        internal void Minimized() { OnUi(() => { MinimizedEvent(); return 0; }); }
+        internal void AppShown() { OnUi(() => { AppShownEvent(); return 0; }); }
+    }
+
+    /// <summary>
+    /// ペンコアが IpcChannel 経由で呼び出すオブジェクト。呼び出しを PenListener へ渡します。
+    /// </summary>
+    public class PenListenerRemote : MarshalByRefObject
+    {
+        private readonly PenListener _listener;
+
+        public PenListenerRemote(PenListener listener)
+        {
+            _listener = listener;
+        }
+
+        /// <summary>ペンコアが使い続ける間、破棄されないようにします。</summary>
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+
+        public void PenDown(string penSerial, string page, int x, int y) { _listener.PenDown(penSerial, page, x, y); }
+        public void PenMove(string penSerial, string page, int x, int y) { _listener.PenMove(penSerial, page, x, y); }
+        public void PenUp(string penSerial, string page, int x, int y) { _listener.PenUp(penSerial, page, x, y); }
+        public void Hover(string penSerial, string page, int x, int y) { _listener.Hover(penSerial, page, x, y); }
+        /// <summary>アプリケーションの終了</summary>
+        public void AppClosed() { _listener.AppClosed(); }
+        /// <summary>アプリケーションの非表示</summary>
+        public int AppNotSelected() { return _listener.AppNotSelected(); }
+        /// <summary>保存依頼</summary>
+        public int AppSaved() { return _listener.AppSaved(); }
+        /// <summary>アプリケーションの選択（開く .ppg のパスとペンコアのハンドル）</summary>
+        public void AppSelected(string openFilePath, IntPtr coreHandle) { _listener.AppSelected(openFilePath, coreHandle); }
+        /// <summary>アイコン化</summary>
+        public void Iconified() { _listener.Iconified(); }
+        /// <summary>マウスエミュレーションするかの問い合わせ</summary>
+        public int IsMouseEmulation(string penSerial, string page, int x, int y) { return _listener.IsMouseEmulation(penSerial, page, x, y); }
+        /// <summary>最小化</summary>
+        public void Minimized() { _listener.Minimized(); }
+        /// <summary>表示</summary>
+        public void AppShown() { _listener.AppShown(); }
     }
 
     /// <summary>
