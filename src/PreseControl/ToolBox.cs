@@ -8,30 +8,53 @@ namespace iwb.OpenSTAGEAppPreseControl
 {
     /// <summary>
     /// プレゼン画面を操作するフローティングのツールボックス。
+    /// ボタンはイベントを発生させ、処理はメイン画面のハンドラが行います。
     /// </summary>
     public class ToolBox : Form
     {
+        /// <summary>プレゼンモードに入った時に発生します。</summary>
         public event EventHandler PreseModeClick;
+        /// <summary>開くボタンで発生します。</summary>
         public event EventHandler OpenFileClick;
+        /// <summary>画像保存ボタンで発生します。</summary>
         public event EventHandler SaveImageClick;
+        /// <summary>全画像保存ボタンで発生します。</summary>
         public event EventHandler SaveAllImageClick;
+        /// <summary>保存ボタンで発生します。</summary>
         public event EventHandler SaveAllClick;
+        /// <summary>印刷ボタンで発生します。</summary>
         public event EventHandler PrintClick;
+        /// <summary>拡大ボタンで発生します。</summary>
         public event EventHandler MagnifyClick;
+        /// <summary>縮小ボタンで発生します。</summary>
         public event EventHandler ReduceClick;
+        /// <summary>画像貼付ボタンで発生します。</summary>
         public event EventHandler PastedImageClick;
+        /// <summary>直前ボタンで発生します。</summary>
         public event EventHandler JustBeforePageClick;
+        /// <summary>前へボタンで発生します。</summary>
         public event EventHandler PrevPageClick;
+        /// <summary>次へボタンで発生します。</summary>
         public event EventHandler NextPageClick;
+        /// <summary>新規ボタンで発生します。</summary>
         public event EventHandler NewPageClick;
+        /// <summary>ゴミ箱ボタンで発生します（クリアボタンの有効・無効を設定してもらいます）。</summary>
         public event EventHandler DustBoxClick;
+        /// <summary>ゴミ箱のページクリアで発生します。</summary>
         public event EventHandler ClearPageClick;
+        /// <summary>ゴミ箱のすべてクリアで発生します。</summary>
         public event EventHandler ClearAllClick;
+        /// <summary>ゴミ箱のページ削除で発生します。</summary>
         public event EventHandler DeletePageClick;
+        /// <summary>図面ボタンで発生します。</summary>
         public event EventHandler DiagramClick;
+        /// <summary>閉じるボタンで発生します（FormClosingEventArgs を渡します）。</summary>
         public event EventHandler CloseClick;
+        /// <summary>ペン一覧を開いた時とチェックを変えた時に発生します。</summary>
         public event EventHandler PenListClick;
+        /// <summary>表示ページが変わり、新規ボタンの有効・無効を設定してもらう時に発生します。</summary>
         public event EventHandler btnNewPageEnabled;
+        /// <summary>ツールボックスがアクティブになった時に発生します。</summary>
         public event EventHandler ToolBoxActivated;
 
         /// <summary>ボタンを並べるパネルです。</summary>
@@ -40,7 +63,30 @@ namespace iwb.OpenSTAGEAppPreseControl
         /// <summary>現在の表示形態です。</summary>
         private FormType.ControlType _controlType = FormType.ControlType.Vertical;
 
+        /// <summary>機能名（用紙のアクション名）ごとの処理です。</summary>
+        private readonly Dictionary<string, Action> _functions = new Dictionary<string, Action>();
+
+        /// <summary>ツールボタンと、そのボタンで作るステートです。</summary>
+        private readonly Dictionary<ToolBoxButton, Func<ZCanvasState>> _tools = new Dictionary<ToolBoxButton, Func<ZCanvasState>>();
+
         private readonly ToolBoxButton _btnFormTypeChange;
+        private readonly ToolBoxButton _btnPreseMode;
+        private readonly ToolBoxButton _btnNewPage;
+        private readonly ToolBoxButton _btnMagnify;
+        private readonly ToolBoxButton _btnReduce;
+        private readonly ToolBoxButton _btnDustBox;
+        private readonly ToolBoxButton _btnPenList;
+        private readonly ToolBoxButton _btnPen;
+        private readonly ToolBoxButton _btnMarker;
+
+        /// <summary>選択中のツールボタンです。</summary>
+        private ToolBoxButton _selectedTool;
+
+        /// <summary>プレゼンモードかどうかです。</summary>
+        private bool _isPreseMode;
+
+        /// <summary>表示中のページです。</summary>
+        private ZCanvas _canvas;
 
         /// <summary>レイアウト後のクライアントサイズです。</summary>
         public Size _clientSize;
@@ -57,9 +103,6 @@ namespace iwb.OpenSTAGEAppPreseControl
         /// <summary>ボタンのイベントを処理している間（ダイアログ表示中）は true です。</summary>
         public bool IsShowDialog;
 
-        /// <summary>プレゼンモード（ペンで描画する状態）かどうかです。</summary>
-        public bool IsPreseMode;
-
         /// <summary>次のページボタンです。</summary>
         public ToolBoxButton NextPageButton;
 
@@ -69,7 +112,10 @@ namespace iwb.OpenSTAGEAppPreseControl
         /// <summary>ゴミ箱のサブメニューです。</summary>
         public ToolBoxDust toolBoxDust;
 
-        /// <summary>開いているサブメニューです。</summary>
+        /// <summary>ペン一覧のサブメニューです。</summary>
+        private readonly ToolBoxPenList _toolBoxPenList;
+
+        /// <summary>開いているサブメニューです（閉じていれば null）。</summary>
         public Control SubMenuCtr;
 
         /// <summary>
@@ -88,43 +134,115 @@ namespace iwb.OpenSTAGEAppPreseControl
             _panel.Dock = DockStyle.Fill;
             _panel.Padding = new Padding(0);
             Controls.Add(_panel);
-
-            addButton("開く", () => raise(OpenFileClick));
-            addButton("保存", () => raise(SaveAllClick));
-            addButton("画像保存", () => raise(SaveImageClick));
-            addButton("全画像保存", () => raise(SaveAllImageClick));
-            addButton("印刷", () => raise(PrintClick));
-            addButton("拡大", () => raise(MagnifyClick));
-            addButton("縮小", () => raise(ReduceClick));
-            addButton("画像貼付", () => raise(PastedImageClick));
-            addButton("直前", () => raise(JustBeforePageClick));
-            PrevPageButton = addButton("前へ", () => raise(PrevPageClick));
-            NextPageButton = addButton("次へ", () => raise(NextPageClick));
-            addButton("新規", () => raise(NewPageClick));
-            addButton("ゴミ箱", () => raise(DustBoxClick));
-            addButton("図面", () => raise(DiagramClick));
-            addButton("ペン一覧", () => raise(PenListClick));
-            addButton("プレゼン", () => btnPreseMode_Click(this, EventArgs.Empty));
-            _btnFormTypeChange = addButton("縦横", () => btnFormTypeChange_Click(_controlType == FormType.ControlType.Vertical ? FormType.ControlType.Horizontal : FormType.ControlType.Vertical));
-            addButton("閉じる", () => raise(CloseClick, new FormClosingEventArgs(CloseReason.UserClosing, false)));
             toolBoxDust = new ToolBoxDust(this);
+            _toolBoxPenList = new ToolBoxPenList(this);
+
+            addButton("開く", "OpenFile", () => raise(OpenFileClick));
+            addButton("保存", "SaveAll", () => raise(SaveAllClick));
+            addButton("画像保存", "SaveImage", () => raise(SaveImageClick));
+            addButton("全画像保存", "SaveAllImage", () => raise(SaveAllImageClick));
+            addButton("印刷", "Print", () => raise(PrintClick));
+            _btnMagnify = addButton("拡大", "Magnify", () => raise(MagnifyClick));
+            _btnReduce = addButton("縮小", "Reduce", () => raise(ReduceClick));
+            addButton("画像貼付", "PastedImage", () => raise(PastedImageClick));
+            addButton("直前", "JustBeforePage", () => raise(JustBeforePageClick));
+            PrevPageButton = addButton("前へ", "PrevPage", () => raise(PrevPageClick));
+            NextPageButton = addButton("次へ", "NextPage", () => raise(NextPageClick));
+            _btnNewPage = addButton("新規", "NewPage", () => raise(NewPageClick));
+            _btnDustBox = addButton("ゴミ箱", "DustBox", () => openSubMenu(toolBoxDust, _btnDustBox, DustBoxClick));
+            addButton("図面", "Diagram", () => raise(DiagramClick));
+            _btnPenList = addButton("ペン一覧", "PenList", () => openSubMenu(_toolBoxPenList, _btnPenList, PenListClick));
+            _btnPreseMode = addButton("プレゼン", "PreseMode", () => btnPreseMode_Click(this, EventArgs.Empty));
+            _btnPen = addTool("ペン", "Pen", () => new ZCanvasStatePen());
+            _btnMarker = addTool("マーカー", "Marker", () => new ZCanvasStateMarker());
+            addTool("直線", "Line", () => new ZCanvasStateLine());
+            addTool("矢印", "ArrowLine", () => new ZCanvasStateArrowLine());
+            addTool("矩形", "Rectangle", () => new ZCanvasStateRectangle());
+            addTool("円", "Circle", () => new ZCanvasStateCircle());
+            addTool("三角", "Triangle", () => new ZCanvasStateTriangle());
+            addTool("選択", "Select", () => new ZCanvasStateSelect());
+            _btnFormTypeChange = addButton("縦横", null, () => btnFormTypeChange_Click(_controlType == FormType.ControlType.Vertical ? FormType.ControlType.Horizontal : FormType.ControlType.Vertical));
+            addButton("閉じる", "Close", () => raise(CloseClick, new FormClosingEventArgs(CloseReason.UserClosing, false)));
+            _functions["ClearPage"] = () => { closeSubMenu(); raise(ClearPageClick); };
+            _functions["ClearAll"] = () => { closeSubMenu(); raise(ClearAllClick); };
+            _functions["DeletePage"] = () => { closeSubMenu(); raise(DeletePageClick); };
             btnFormTypeChange_Click(_controlType);
             Location = workingAreaLocation;
             Activated += (s, e) => { if (ToolBoxActivated != null) ToolBoxActivated(this, EventArgs.Empty); };
         }
 
         /// <summary>
-        /// ボタンを追加します。
+        /// ボタンを追加します。押すと開いているサブメニューを閉じてから処理します。
         /// </summary>
-        private ToolBoxButton addButton(string text, Action click)
+        private ToolBoxButton addButton(string text, string name, Action click)
         {
             ToolBoxButton button = new ToolBoxButton();
             button.Text = text;
             button.Size = new Size(72, 32);
             button.Margin = new Padding(1);
-            button.Click += (s, e) => click();
+            button.Click += (s, e) =>
+            {
+                Control opened = SubMenuCtr;
+                closeSubMenu();
+                if (opened == null || button.Tag != opened)
+                {
+                    click();
+                }
+            };
             _panel.Controls.Add(button);
+            if (name != null)
+            {
+                _functions[name] = () => { if (button.Enabled) { closeSubMenu(); click(); } };
+            }
             return button;
+        }
+
+        /// <summary>
+        /// ツールボタンを追加します。押すとそのステートを選び、プレゼンモードに入ります。
+        /// </summary>
+        private ToolBoxButton addTool(string text, string name, Func<ZCanvasState> state)
+        {
+            ToolBoxButton button = null;
+            button = addButton(text, name, () => selectTool(button));
+            _tools.Add(button, state);
+            return button;
+        }
+
+        /// <summary>
+        /// ツールを選び、ZCanvasProperties.CanvasState に設定してプレゼンモードに入ります。
+        /// </summary>
+        private void selectTool(ToolBoxButton button)
+        {
+            _selectedTool = button;
+            ZCanvasProperties.CanvasState = _tools[button]();
+            btnPreseMode_Click(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// 選択中のツールとプレゼンモードをボタンに表示します。
+        /// </summary>
+        private void showSelection()
+        {
+            foreach (ToolBoxButton button in _tools.Keys)
+            {
+                button.Selected = _isPreseMode && button == _selectedTool;
+            }
+            _btnPreseMode.Selected = _isPreseMode;
+        }
+
+        /// <summary>
+        /// UI スレッドで処理します（用紙のアクションはペンの受信スレッドから届きます）。
+        /// </summary>
+        private void ui(Action action)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(action);
+            }
+            else
+            {
+                action();
+            }
         }
 
         /// <summary>
@@ -136,6 +254,7 @@ namespace iwb.OpenSTAGEAppPreseControl
             {
                 return;
             }
+            bool before = IsShowDialog;
             IsShowDialog = true;
             try
             {
@@ -143,7 +262,33 @@ namespace iwb.OpenSTAGEAppPreseControl
             }
             finally
             {
-                IsShowDialog = false;
+                IsShowDialog = before;
+            }
+        }
+
+        /// <summary>
+        /// サブメニューをボタンの横（横型では下）に開き、そのイベントを発生させます。
+        /// </summary>
+        private void openSubMenu(ToolBoxSubMenu subMenu, ToolBoxButton button, EventHandler handler)
+        {
+            button.Tag = subMenu;
+            subMenu.Fill();
+            Point p = button.PointToScreen(Point.Empty);
+            subMenu.Location = _controlType == FormType.ControlType.Vertical ? new Point(Right, p.Y) : new Point(p.X, Bottom);
+            SubMenuCtr = subMenu;
+            subMenu.Show(this);
+            raise(handler);
+        }
+
+        /// <summary>
+        /// 開いているサブメニューを閉じます。
+        /// </summary>
+        internal void closeSubMenu()
+        {
+            if (SubMenuCtr != null)
+            {
+                SubMenuCtr.Hide();
+                SubMenuCtr = null;
             }
         }
 
@@ -153,8 +298,32 @@ namespace iwb.OpenSTAGEAppPreseControl
             get { return SubMenuCtr != null && SubMenuCtr.Visible; }
         }
 
-        /// <summary>表示中のページです。</summary>
-        public ZCanvas Canvas { get; set; }
+        /// <summary>プレゼンモード（ペンで描画する状態）かどうかです。プレゼンボタンと選択中のツールに表示します。</summary>
+        public bool IsPreseMode
+        {
+            get { return _isPreseMode; }
+            set
+            {
+                _isPreseMode = value;
+                showSelection();
+            }
+        }
+
+        /// <summary>表示中のページです。設定すると拡大・縮小ボタンを有効にし、新規ボタンの状態を問い合わせます。</summary>
+        public ZCanvas Canvas
+        {
+            get { return _canvas; }
+            set
+            {
+                _canvas = value;
+                if (value != null)
+                {
+                    _btnMagnify.BtnEnabled = true;
+                    _btnReduce.BtnEnabled = true;
+                }
+                raise(btnNewPageEnabled);
+            }
+        }
 
         /// <summary>ツールボックスのウィンドウ状態です。</summary>
         public FormWindowState TBWindowState
@@ -173,11 +342,20 @@ namespace iwb.OpenSTAGEAppPreseControl
                 saveLocation();
             }
             _controlType = controlType;
-            _panel.FlowDirection = controlType == FormType.ControlType.Vertical ? FlowDirection.TopDown : FlowDirection.LeftToRight;
-            int count = _panel.Controls.Count;
-            ClientSize = controlType == FormType.ControlType.Vertical ? new Size(74, 34 * count) : new Size(74 * count, 34);
-            _clientSize = ClientSize;
+            layout();
             Location = controlType == FormType.ControlType.Vertical ? FormVLocation : FormHLocation;
+        }
+
+        /// <summary>
+        /// 表示形態に合わせてボタンを2列（横型では2行）に並べます。
+        /// </summary>
+        private void layout()
+        {
+            int half = (_panel.Controls.Count + 1) / 2;
+            bool vertical = _controlType == FormType.ControlType.Vertical;
+            _panel.FlowDirection = vertical ? FlowDirection.TopDown : FlowDirection.LeftToRight;
+            ClientSize = vertical ? new Size(74 * 2, 34 * half) : new Size(74 * half, 34 * 2);
+            _clientSize = ClientSize;
         }
 
         /// <summary>現在の位置を表示形態ごとの位置として保持します。</summary>
@@ -206,6 +384,15 @@ namespace iwb.OpenSTAGEAppPreseControl
             }
         }
 
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            if (WindowState == FormWindowState.Minimized)
+            {
+                BeforeLocation = _controlType == FormType.ControlType.Vertical ? FormVLocation : FormHLocation;
+            }
+        }
+
         /// <summary>
         /// 現在の表示形態を返します。
         /// </summary>
@@ -214,26 +401,133 @@ namespace iwb.OpenSTAGEAppPreseControl
             return _controlType;
         }
 
-        public void AppSelectedEvent() { }
+        /// <summary>
+        /// アプリケーションが選択された時、最小化していれば元の位置に戻します。
+        /// </summary>
+        public void AppSelectedEvent()
+        {
+            if (WindowState == FormWindowState.Minimized)
+            {
+                WindowState = FormWindowState.Normal;
+                Location = BeforeLocation;
+            }
+        }
+
+        /// <summary>
+        /// プレゼンモードに入ります（ツールが未選択ならペンを選びます）。
+        /// </summary>
         public void btnPreseMode_Click(object sender, EventArgs e)
         {
-            if (ZCanvasProperties.CanvasState == null)
+            if (_selectedTool == null || ZCanvasProperties.CanvasState == null)
             {
-                setDefaultButtonSelect();
+                selectTool(_btnPen);
+                return;
             }
             IsPreseMode = true;
             raise(PreseModeClick);
         }
-        public void setBtnPreseMode(bool enabled) { }
-        public void setBtnFTCNotVisible() { _btnFormTypeChange.Visible = false; }
+
+        /// <summary>プレゼンボタンの表示（プレゼンモードかどうか）を設定します。</summary>
+        public void setBtnPreseMode(bool isPreseMode) { IsPreseMode = isPreseMode; }
+
+        /// <summary>縦横切替えボタンを表示しません。</summary>
+        public void setBtnFTCNotVisible()
+        {
+            _panel.Controls.Remove(_btnFormTypeChange);
+            layout();
+        }
+
+        /// <summary>アプリケーション設定ファイルが使えないため、縦横切替えボタンを無効にします。</summary>
         public void setDisabledtAppSetting() { _btnFormTypeChange.BtnEnabled = false; }
-        public void setBtnShapesUnSelect() { }
-        public void setBtnNewPageEnabled(bool enabled) { }
-        public void btnZoomInitialize() { }
-        public void setDefaultButtonSelect() { ZCanvasProperties.CanvasState = new ZCanvasStatePen(); }
-        public List<string> getToolBoxPenListSelected() { return new List<string>(); }
-        public void m_Actions_ActionToolBoxEvent(object sender, EventArgs e) { }
-        public void d_Actions_ActionDiagramEvent(object sender, EventArgs e) { }
+
+        /// <summary>
+        /// 図形・選択ツールを選んでいれば解除し、ペンに戻します。
+        /// </summary>
+        public void setBtnShapesUnSelect()
+        {
+            ui(() =>
+            {
+                if (_selectedTool != null && _selectedTool != _btnPen && _selectedTool != _btnMarker)
+                {
+                    selectTool(_btnPen);
+                }
+            });
+        }
+
+        /// <summary>新規ボタンの有効・無効を設定します。</summary>
+        public void setBtnNewPageEnabled(bool enabled) { _btnNewPage.BtnEnabled = enabled; }
+
+        /// <summary>拡大率に依存するボタン（拡大・縮小）を無効にします（ページが無くなった時）。</summary>
+        public void btnZoomInitialize()
+        {
+            _btnMagnify.BtnEnabled = false;
+            _btnReduce.BtnEnabled = false;
+        }
+
+        /// <summary>既定のツール（ペン）を選び、プレゼンモードに入ります。</summary>
+        public void setDefaultButtonSelect() { ui(() => selectTool(_btnPen)); }
+
+        /// <summary>ペン一覧でチェックされている（表示する）ペンのシリアル番号を返します。</summary>
+        public List<string> getToolBoxPenListSelected() { return _toolBoxPenList.Selected(); }
+
+        /// <summary>
+        /// 用紙のアクションが名前（sender）で指定するツールボックスの機能を実行します。
+        /// </summary>
+        public void m_Actions_ActionToolBoxEvent(object sender, EventArgs e)
+        {
+            Action function;
+            if (sender is string && _functions.TryGetValue((string)sender, out function))
+            {
+                ui(function);
+            }
+        }
+
+        /// <summary>
+        /// 図面アイコンの画像（sender はそのフルパス）を表示中のページに貼り付けます。
+        /// </summary>
+        public void d_Actions_ActionDiagramEvent(object sender, EventArgs e)
+        {
+            ui(() =>
+            {
+                if (Canvas != null && sender is string)
+                {
+                    Canvas.PasteShape((string)sender);
+                }
+            });
+        }
+
+        /// <summary>ペン一覧のチェックが変わったことを知らせます。</summary>
+        internal void penListChanged() { raise(PenListClick); }
+
+        /// <summary>
+        /// 描いたことのあるペンのシリアル番号を、表示中のページが属するビューの全ページから集めます。
+        /// </summary>
+        internal List<string> DrawnPens()
+        {
+            List<string> pens = new List<string>();
+            if (Canvas == null)
+            {
+                return pens;
+            }
+            Control parent = Canvas.Parent;
+            while (parent != null && !(parent is CanvasView))
+            {
+                parent = parent.Parent;
+            }
+            IEnumerable<ZCanvas> pages = parent == null ? new[] { Canvas } : (IEnumerable<ZCanvas>)((CanvasView)parent).CanvasList;
+            foreach (ZCanvas page in pages)
+            {
+                foreach (Shape shape in page.Shapes)
+                {
+                    if (!string.IsNullOrEmpty(shape.PenSerial) && !pens.Contains(shape.PenSerial))
+                    {
+                        pens.Add(shape.PenSerial);
+                    }
+                }
+            }
+            pens.Sort();
+            return pens;
+        }
     }
 
     /// <summary>
@@ -247,24 +541,164 @@ namespace iwb.OpenSTAGEAppPreseControl
             get { return Enabled; }
             set { Enabled = value; }
         }
+
+        /// <summary>選択中として表示するかどうかです。</summary>
+        public bool Selected
+        {
+            get { return BackColor == SystemColors.Highlight; }
+            set
+            {
+                if (value)
+                {
+                    BackColor = SystemColors.Highlight;
+                }
+                else
+                {
+                    BackColor = SystemColors.Control;
+                    UseVisualStyleBackColor = true;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// ツールボックスのサブメニュー（縦に並べた項目の小さなウィンドウ）。
+    /// </summary>
+    public abstract class ToolBoxSubMenu : Form
+    {
+        /// <summary>持ち主のツールボックスです。</summary>
+        protected readonly ToolBox _owner;
+
+        /// <summary>項目を並べるパネルです。</summary>
+        protected readonly FlowLayoutPanel _panel = new FlowLayoutPanel();
+
+        /// <summary>
+        /// コンストラクタ。
+        /// </summary>
+        protected ToolBoxSubMenu(ToolBox owner)
+        {
+            _owner = owner;
+            FormBorderStyle = FormBorderStyle.FixedToolWindow;
+            StartPosition = FormStartPosition.Manual;
+            ShowInTaskbar = false;
+            TopMost = true;
+            _panel.Dock = DockStyle.Fill;
+            _panel.FlowDirection = FlowDirection.TopDown;
+            Controls.Add(_panel);
+        }
+
+        /// <summary>開く前に項目を用意します。</summary>
+        public virtual void Fill()
+        {
+            ClientSize = new Size(100, Math.Max(1, _panel.Controls.Count) * 34);
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            // ×で閉じても破棄せず、次に開く時に使います
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                _owner.closeSubMenu();
+            }
+            base.OnFormClosing(e);
+        }
     }
 
     /// <summary>
     /// ゴミ箱のサブメニュー（ページクリア、すべてクリア、ページ削除）。
     /// </summary>
-    public class ToolBoxDust : Form
+    public class ToolBoxDust : ToolBoxSubMenu
     {
-        private readonly ToolBox _owner;
+        private readonly Button _btnClearPage;
+        private readonly Button _btnClearAll;
 
-        public ToolBoxDust(ToolBox owner)
+        /// <summary>
+        /// コンストラクタ。
+        /// </summary>
+        public ToolBoxDust(ToolBox owner) : base(owner)
         {
-            _owner = owner;
+            _btnClearPage = add("ページクリア", "ClearPage");
+            _btnClearAll = add("すべてクリア", "ClearAll");
+            add("ページ削除", "DeletePage");
+        }
+
+        /// <summary>選ぶとサブメニューを閉じ、その機能を実行するボタンを追加します。</summary>
+        private Button add(string text, string name)
+        {
+            Button button = new Button();
+            button.Text = text;
+            button.Size = new Size(94, 32);
+            button.Click += (s, e) => _owner.m_Actions_ActionToolBoxEvent(name, EventArgs.Empty);
+            _panel.Controls.Add(button);
+            return button;
         }
 
         /// <summary>ページクリアボタンが押せるかどうかです。</summary>
-        public bool btnClearPageEnabled { get; set; }
+        public bool btnClearPageEnabled
+        {
+            get { return _btnClearPage.Enabled; }
+            set { _btnClearPage.Enabled = value; }
+        }
 
         /// <summary>すべてクリアボタンが押せるかどうかです。</summary>
-        public bool btnClearAllEnabled { get; set; }
+        public bool btnClearAllEnabled
+        {
+            get { return _btnClearAll.Enabled; }
+            set { _btnClearAll.Enabled = value; }
+        }
+    }
+
+    /// <summary>
+    /// ペン一覧のサブメニュー。描いたことのあるペンをチェックボックスで並べ、チェックしたペンの描画を表示します。
+    /// </summary>
+    public class ToolBoxPenList : ToolBoxSubMenu
+    {
+        /// <summary>表示しない（チェックを外した）ペンです。</summary>
+        private readonly List<string> _hidden = new List<string>();
+
+        /// <summary>
+        /// コンストラクタ。
+        /// </summary>
+        public ToolBoxPenList(ToolBox owner) : base(owner)
+        {
+        }
+
+        /// <summary>描いたことのあるペンを並べ直します。</summary>
+        public override void Fill()
+        {
+            _panel.Controls.Clear();
+            foreach (string pen in _owner.DrawnPens())
+            {
+                CheckBox check = new CheckBox();
+                check.Text = pen;
+                check.Checked = !_hidden.Contains(pen);
+                check.CheckedChanged += (s, e) =>
+                {
+                    _hidden.Remove(check.Text);
+                    if (!check.Checked)
+                    {
+                        _hidden.Add(check.Text);
+                    }
+                    _owner.penListChanged();
+                };
+                _panel.Controls.Add(check);
+            }
+            base.Fill();
+        }
+
+        /// <summary>チェックされているペンのシリアル番号を返します。</summary>
+        public List<string> Selected()
+        {
+            List<string> pens = new List<string>();
+            foreach (Control c in _panel.Controls)
+            {
+                if (((CheckBox)c).Checked)
+                {
+                    pens.Add(c.Text);
+                }
+            }
+            return pens;
+        }
     }
 }
