@@ -309,13 +309,16 @@ namespace iwb.OpenSTAGEAppPreseControl
             }
         }
 
-        /// <summary>表示中のページです。設定すると拡大・縮小ボタンを有効にし、新規ボタンの状態を問い合わせます。</summary>
+        /// <summary>
+        /// 表示中のページです。ページがあればゴミ箱を、設定されると拡大・縮小ボタンを有効にし、新規ボタンの状態を問い合わせます。
+        /// </summary>
         public ZCanvas Canvas
         {
             get { return _canvas; }
             set
             {
                 _canvas = value;
+                _btnDustBox.BtnEnabled = value != null;
                 if (value != null)
                 {
                     _btnMagnify.BtnEnabled = true;
@@ -375,21 +378,25 @@ namespace iwb.OpenSTAGEAppPreseControl
             }
         }
 
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            // ページの無い間はページを扱うボタンを押せないようにします
+            _btnDustBox.BtnEnabled = Canvas != null;
+            raise(btnNewPageEnabled);
+        }
+
         protected override void OnMove(EventArgs e)
         {
             base.OnMove(e);
+            if (WindowState == FormWindowState.Normal)
+            {
+                // 最小化から戻す位置として、通常表示の最後の位置を覚えておきます
+                BeforeLocation = Location;
+            }
             if (Visible)
             {
                 saveLocation();
-            }
-        }
-
-        protected override void OnResize(EventArgs e)
-        {
-            base.OnResize(e);
-            if (WindowState == FormWindowState.Minimized)
-            {
-                BeforeLocation = _controlType == FormType.ControlType.Vertical ? FormVLocation : FormHLocation;
             }
         }
 
