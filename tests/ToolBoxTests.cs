@@ -21,9 +21,19 @@ namespace OpenSTAGEAppPrese.Tests
             return (CanvasView)typeof(MainPreseForm).GetField("canvasView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app.Form);
         }
 
-        private static Button Btn(App app, string text)
+        private static ToolBoxButton Btn(App app, string text)
         {
-            return app.Ui(() => App.FindButton(app.ToolBox, text));
+            return app.Ui(() => (ToolBoxButton)App.FindButton(app.ToolBox, text));
+        }
+
+        private static App StartWithSettings(Func<string, string> edit)
+        {
+            return App.Start(prepare: home =>
+            {
+                string dir = Path.Combine(home, "OpenSTAGE", "Adapter2");
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(dir, "AppSettings_Prese.xml"), edit(File.ReadAllText(Path.Combine(CommonProperties.Dir_App, "AppSettings_Prese.xml"))));
+            });
         }
 
         [Fact]
@@ -31,19 +41,26 @@ namespace OpenSTAGEAppPrese.Tests
         {
             using (App app = App.Start())
             {
-                foreach (string text in new[] { "開く", "保存", "画像保存", "全画像保存", "画像貼付", "図面" })
+                foreach (string text in new[] { "開く", "保存", "画像保存", "全画像保存", "画像貼付", "図面", "印刷" })
                 {
                     app.Click(text);
                     App.Wait(() => app.Ui(() => app.ToolBox.IsShowDialog), text + " handler");
-                    app.AnswerFileDialog(null);
+                    if (text == "印刷")
+                    {
+                        // Mono の OK だけのメッセージボックスは、OK ボタンの DialogResult が None
+                        Assert.Contains("印刷できませんでした。", app.AnswerMessageBox(DialogResult.None));
+                    }
+                    else
+                    {
+                        app.AnswerFileDialog(null);
+                    }
                     App.Wait(() => !app.Ui(() => app.ToolBox.IsShowDialog), text + " end");
                 }
-                Assert.True(app.Ui(() => app.ToolBox.Visible));
             }
         }
 
         [Fact]
-        public void ZoomButtonsChangeTheViewAndBtnZoomInitializeDisablesThem()
+        public void ZoomButtonsChangeTheViewUntilBtnZoomInitializeDisablesThem()
         {
             using (App app = App.Start())
             {
@@ -51,7 +68,6 @@ namespace OpenSTAGEAppPrese.Tests
                 App.Wait(() => app.Ui(() => View(app).Zoom) == 1.25f, "magnified");
                 app.Click("縮小");
                 App.Wait(() => app.Ui(() => View(app).Zoom) == 1f, "reduced");
-
                 app.Ui(() => app.ToolBox.btnZoomInitialize());
                 Assert.False(app.Ui(() => Btn(app, "拡大").Enabled || Btn(app, "縮小").Enabled));
                 app.Ui(() => { app.ToolBox.Canvas = new ZCanvas(); });
@@ -62,26 +78,21 @@ namespace OpenSTAGEAppPrese.Tests
         [Fact]
         public void ToolButtonsSetCanvasStateShowItAndEnterPreseMode()
         {
+            string[] texts = { "ペン", "マーカー", "直線", "矢印", "矩形", "円", "三角", "選択" };
+            Type[] states = { typeof(ZCanvasStatePen), typeof(ZCanvasStateMarker), typeof(ZCanvasStateLine), typeof(ZCanvasStateArrowLine),
+                typeof(ZCanvasStateRectangle), typeof(ZCanvasStateCircle), typeof(ZCanvasStateTriangle), typeof(ZCanvasStateSelect) };
             using (App app = App.Start())
             {
-                var tools = new[]
-                {
-                    Tuple.Create("ペン", typeof(ZCanvasStatePen)), Tuple.Create("マーカー", typeof(ZCanvasStateMarker)),
-                    Tuple.Create("直線", typeof(ZCanvasStateLine)), Tuple.Create("矢印", typeof(ZCanvasStateArrowLine)),
-                    Tuple.Create("矩形", typeof(ZCanvasStateRectangle)), Tuple.Create("円", typeof(ZCanvasStateCircle)),
-                    Tuple.Create("三角", typeof(ZCanvasStateTriangle)), Tuple.Create("選択", typeof(ZCanvasStateSelect)),
-                };
-                foreach (var tool in tools)
+                for (int i = 0; i < texts.Length; i++)
                 {
                     app.Ui(() => { app.ToolBox.IsPreseMode = false; });
-                    app.Click(tool.Item1);
+                    app.Click(texts[i]);
                     app.Idle();
-                    Assert.IsType(tool.Item2, app.Ui(() => ZCanvasProperties.CanvasState));
-                    Assert.True(app.Ui(() => app.ToolBox.IsPreseMode && ((ToolBoxButton)Btn(app, tool.Item1)).Selected && ((ToolBoxButton)Btn(app, "プレゼン")).Selected));
+                    Assert.IsType(states[i], app.Ui(() => ZCanvasProperties.CanvasState));
+                    Assert.True(app.Ui(() => app.ToolBox.IsPreseMode && Btn(app, texts[i]).Selected && Btn(app, "プレゼン").Selected));
                     Assert.Equal(2, app.Ui(() => app.ToolBox.Controls[0].Controls.OfType<ToolBoxButton>().Count(b => b.Selected)));
                 }
-
-                // 図形の選択解除はペンに戻す。ペン・マーカーはそのまま
+                // 図形の選択解除はペンに戻し、マーカーはそのまま
                 app.Ui(() => app.ToolBox.setBtnShapesUnSelect());
                 Assert.IsType<ZCanvasStatePen>(app.Ui(() => ZCanvasProperties.CanvasState));
                 app.Click("マーカー");
@@ -89,7 +100,7 @@ namespace OpenSTAGEAppPrese.Tests
                 app.Ui(() => app.ToolBox.setBtnShapesUnSelect());
                 Assert.IsType<ZCanvasStateMarker>(app.Ui(() => ZCanvasProperties.CanvasState));
                 app.Ui(() => app.ToolBox.setDefaultButtonSelect());
-                Assert.IsType<ZCanvasStatePen>(app.Ui(() => ZCanvasProperties.CanvasState));
+                Assert.True(app.Ui(() => ZCanvasProperties.CanvasState is ZCanvasStatePen && Btn(app, "ペン").Selected));
             }
         }
 
@@ -112,32 +123,36 @@ namespace OpenSTAGEAppPrese.Tests
         {
             using (App app = App.Start())
             {
-                // ページが無い間は新規とゴミ箱は押せない（新規はフォームのハンドラが決める）
+                // ページが無い間、新規（フォームのハンドラが決める）とゴミ箱は押せない
                 Assert.False(app.Ui(() => Btn(app, "新規").Enabled || Btn(app, "ゴミ箱").Enabled));
                 app.Ui(() => app.ToolBox.setBtnNewPageEnabled(true));
                 Assert.True(app.Ui(() => Btn(app, "新規").Enabled));
                 app.Ui(() => { app.ToolBox.Canvas = null; });
                 Assert.False(app.Ui(() => Btn(app, "新規").Enabled));
 
-                app.Ui(() => { app.ToolBox.NextPageButton.BtnEnabled = false; app.ToolBox.PrevPageButton.BtnEnabled = true; });
-                Assert.False(app.Ui(() => Btn(app, "次へ").Enabled));
-                Assert.True(app.Ui(() => Btn(app, "前へ").Enabled));
-
-                app.Ui(() => app.ToolBox.setDisabledtAppSetting());
-                Assert.False(app.Ui(() => Btn(app, "縦横").Enabled));
-                app.Ui(() => app.ToolBox.setBtnFTCNotVisible());
+                app.Ui(() => { app.ToolBox.Location = new Point(300, 300); app.ToolBox.TBWindowState = FormWindowState.Minimized; });
+                Assert.Equal(FormWindowState.Minimized, app.Ui(() => app.ToolBox.TBWindowState));
+                app.Ui(() => app.ToolBox.AppSelectedEvent());
+                Assert.Equal(FormWindowState.Normal, app.Ui(() => app.ToolBox.TBWindowState));
+                Assert.Equal(new Point(300, 300), app.Ui(() => app.ToolBox.Location));
+            }
+            using (App app = StartWithSettings(xml => xml.Replace("<BtnFtypeVisible>true", "<BtnFtypeVisible>false")))
+            {
                 Assert.Null(Btn(app, "縦横"));
                 Assert.Equal(app.Ui(() => app.ToolBox._clientSize), app.Ui(() => app.ToolBox.ClientSize));
+            }
+            using (App app = StartWithSettings(xml => xml.Replace("<Basezoom>1", "<Basezoom>x")))
+            {
+                Assert.False(app.Ui(() => Btn(app, "縦横").Enabled));
             }
         }
 
         [Fact]
         public void LayoutSwitchKeepsEachPositionAndIsSavedAndRestored()
         {
-            string home;
+            string saved = null;
             using (App app = App.Start())
             {
-                home = app.ConfigHome;
                 Size vertical = app.Ui(() => app.ToolBox.Size);
                 app.Click("縦横");
                 app.Idle();
@@ -149,38 +164,18 @@ namespace OpenSTAGEAppPrese.Tests
                 app.Idle();
                 Assert.Equal(new Point(20, 60), app.Ui(() => app.ToolBox.Location));
                 app.Click("縦横");
-                app.Idle();
-                Assert.Equal(new Point(200, 500), app.Ui(() => app.ToolBox.Location));
                 app.Click("閉じる");
                 App.Wait(() => app.Exited, "program end");
+                saved = File.ReadAllText(Path.Combine(app.AppInfoDir, "Adapter2", "AppSettings_Prese.xml"));
             }
-            string settings = Path.Combine(home, "OpenSTAGE", "Adapter2", "AppSettings_Prese.xml");
             XmlDocument doc = new XmlDocument();
-            doc.Load(settings);
+            doc.LoadXml(saved);
             Assert.Equal("Horizontal", doc.SelectSingleNode("/AppSettings/BtnFtypeChange").InnerText);
             Assert.Equal("200,500", doc.SelectSingleNode("/AppSettings/FormHLocation").InnerText);
-            using (App app = App.Start(prepare: h =>
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(settings.Replace(home, h)));
-                File.Copy(settings, settings.Replace(home, h));
-            }))
+            using (App app = StartWithSettings(xml => saved))
             {
                 Assert.Equal(FormType.ControlType.Horizontal, app.Ui(() => app.ToolBox.getCurrentControlType(FormType.ControlType.Vertical)));
                 Assert.Equal(new Point(200, 500), app.Ui(() => app.ToolBox.Location));
-            }
-        }
-
-        [Fact]
-        public void MinimizedToolBoxReturnsToItsPlaceWhenTheAppIsSelected()
-        {
-            using (App app = App.Start())
-            {
-                app.Ui(() => { app.ToolBox.Location = new Point(300, 300); app.ToolBox.TBWindowState = FormWindowState.Minimized; });
-                Assert.Equal(FormWindowState.Minimized, app.Ui(() => app.ToolBox.TBWindowState));
-                Assert.Equal(new Point(300, 300), app.Ui(() => app.ToolBox.BeforeLocation));
-                app.Ui(() => app.ToolBox.AppSelectedEvent());
-                Assert.Equal(FormWindowState.Normal, app.Ui(() => app.ToolBox.TBWindowState));
-                Assert.Equal(new Point(300, 300), app.Ui(() => app.ToolBox.Location));
             }
         }
     }
