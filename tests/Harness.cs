@@ -191,5 +191,22 @@ namespace OpenSTAGEAppPrese.Tests
                 _thread.Join(10000);
             }
         }
+
+        /// <summary>
+        /// Like AnswerMessageBox, for Mono's message box whose buttons carry no DialogResult:
+        /// clicks the button whose text is the answer's name ("OK", "Cancel", "Yes", "No").
+        /// </summary>
+        public string AnswerMessageBoxByText(DialogResult answer)
+        {
+            Form box = null;
+            Wait(() => (box = Ui(() => OpenForms().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"))) != null, "message box");
+            return Ui(() =>
+            {
+                string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+                Button[] buttons = (Button[])box.GetType().GetField("buttons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+                buttons.First(b => b != null && (b.DialogResult == answer || b.Text == answer.ToString())).PerformClick();
+                return text;
+            });
+        }
     }
 }

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.IO.Compression;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using iwb.MouseControl;
+using iwb.OpenSTAGE.Common;
+using iwb.OpenSTAGEAppPrese;
+using iwb.OpenSTAGEAppPreseControl;
+using Xunit;
+
+namespace OpenSTAGEAppPrese.Tests
+{
+    [Collection("app")]
+    public class PaperTests
+    {
+        private const string ICONS = "<Diagram><Icon x='400' y='400' width='800' height='800' image='door.png'/></Diagram>";
+
+        private static string Zip(string name, Dictionary<string, byte[]> entries)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "paper-" + Guid.NewGuid().ToString("N"), name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (ZipArchive zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
+            {
+                foreach (KeyValuePair<string, byte[]> e in entries)
+                {
+                    using (Stream s = zip.CreateEntry(e.Key).Open()) s.Write(e.Value, 0, e.Value.Length);
+                }
+            }
+            return path;
+        }
+
+        private static Dictionary<string, byte[]> IconSet(string xml)
+        {
+            MemoryStream png = new MemoryStream();
+            using (Bitmap b = new Bitmap(8, 8)) b.Save(png, ImageFormat.Png);
+            return new Dictionary<string, byte[]> { { "Diagram.xml", Encoding.UTF8.GetBytes(xml) }, { "door.png", png.ToArray() } };
+        }
+
+        private static Actions FormActions(App app)
+        {
+            return app.Ui(() => (Actions)typeof(MainPreseForm).GetField("m_Actions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app.Form));
+        }
+
+        /// <summary>Actions set up from the shipped files as MainPreseForm_Load does, recording what it raises.</summary>
+        private static Actions ShippedActions(List<string> raised)
+        {
+            Assert.Equal(0, AppConfig.OperateSettingFileLoad(new[] { Path.Combine(CommonProperties.Dir_MouseCtrl, "Prese.xml") }, CommonProperties.Path_BasePADFile));
+            Assert.True(AppConfig.DefaultOperateSettingFileLoad(CommonProperties.Path_DefaultTBXml, new List<string> { "2.1.1.2" }));
+            Actions actions = new Actions
+            {
+                UserAreaInfo = PADFileInfo.UserAreaInfo,
+                DefaultUserAreaInfo = PADFileInfo.DeafultUserAreaInfo,
+                DefaultTarget = AppConfig.DefaultTargetApplication,
+            };
+            actions.ActionToolBoxEvent += (s, e) => raised.Add((string)s);
+            actions.ActionDiagramEvent += (s, e) => raised.Add("diagram:" + s);
+            return actions;
+        }
+
+        private static void Tap(Actions a, string page, int x, int y, int upX, int upY)
+        {
+            a.CheckPreseEventUserAreaBefore(AppConfig.ActiveOperateSettingFile, page, x, y);
+            a.CheckPreseEventUserAreaAfter(AppConfig.ActiveOperateSettingFile, page, upX, upY);
+        }
+
+        [Fact]
+        public void ShippedFilesLoadSilentlyAndUnreadableOnesAreLogged()
+        {
+            using (App app = App.Start())
+            {
+                Assert.DoesNotContain("読み込めませんでした", app.LogText);
+                Assert.True(PADFileInfo.isComPaper("1.1.9.1"));
+                Assert.Equal(400f, PADFileInfo.DocCameraAreaLeft * 8);
+            }
+            foreach (string file in new[] { Path.Combine(CommonProperties.Dir_MouseCtrl, "Prese.xml"), CommonProperties.Path_BasePADFile })
+            {
+                string saved = File.ReadAllText(file);
+                try
+                {
+                    File.WriteAllText(file, "<OperateSetting><ActionArea");
+                    using (App app = App.Start())
+                    {
+                        Assert.Contains(file.EndsWith(".pad") ? "PADファイルを読み込めませんでした。[" + file + "]" : "動作定義ファイルを読み込めませんでした。[", app.LogText);
+                        Assert.True(app.Ui(() => app.ToolBox.Visible));
+                    }
+                }
+                finally
+                {
+                    File.WriteAllText(file, saved);
+                }
+            }
+        }
+
+        [Fact]
+        public void DiagramButtonRegistersAnIconSetAndATapOnAnIconPastesIt()
+        {
+            using (App app = App.Start())
+            {
+                string[] bad = {
+                    Zip("icons.zip", IconSet(ICONS)),
+                    Zip("1.2.3.zip", IconSet(ICONS)),
+                    Zip("3.1.1.1.zip", new Dictionary<string, byte[]> { { "readme.txt", new byte[1] } }),
+                    Zip("3.1.1.1.zip", IconSet("<Diagram><Icon x='1' image='door.png'/></Diagram>")),
+                    Zip("3.1.1.1.zip", IconSet("<Diagram><Icon x='1' y='1' width='9' height='9' image='none.png'/></Diagram>")),
+                };
+                foreach (string zip in bad)
+                {
+                    app.Click("図面");
+                    app.AnswerFileDialog(zip);
+                    Assert.StartsWith(MessageProperties.GetMessage(MessageProperties.MSG_KEYERR_DIAGRAMSETZIP), app.AnswerMessageBoxByText(DialogResult.OK));
+                }
+                Assert.Equal(0, FormActions(app).getDiagramSettingsCount());
+
+                app.Click("図面");
+                app.AnswerFileDialog(Zip("3.1.1.1.zip", IconSet(ICONS)));
+                string door = Path.Combine(ZCanvasProperties.DIAGRAM_XML_DIR, "3.1.1.1", "door.png");
+                App.Wait(() => File.Exists(door) && FormActions(app).getDiagramSettingsCount() == 1, "icon set copied");
+
+                // the same name asks before overwriting
+                app.Click("図面");
+                app.AnswerFileDialog(Zip("3.1.1.1.zip", IconSet(ICONS)));
+                Assert.Equal(MessageProperties.GetMessage(MessageProperties.MSG_KEYINF_DIAGRAMADDRSET), app.AnswerMessageBoxByText(DialogResult.Cancel));
+                app.Idle();
+
+                // a tap on the icon area raises the paste with the icon's full path
+                Actions actions = FormActions(app);
+                List<string> raised = new List<string>();
+                actions.ActionDiagramEvent += (s, e) => raised.Add((string)s);
+                actions.CheckPreseEventUserAreaBefore(AppConfig.ActiveOperateSettingFile, "3.1.1.1", 500, 500);
+                actions.CheckPreseEventUserAreaAfter(AppConfig.ActiveOperateSettingFile, "3.1.1.1", 1100, 1150);
+                Assert.Equal(new[] { Path.GetFullPath(door) }, raised);
+            }
+        }
+
+        [Fact]
+        public void FifteenRegisteredSetsLoadAtStartAndASixteenthIsRefused()
+        {
+            using (App app = App.Start(prepare: home =>
+            {
+                for (int i = 1; i <= 15; i++)
+                {
+                    string dir = Path.Combine(home, "OpenSTAGE", "Diagram", "3.1.1." + i);
+                    Directory.CreateDirectory(dir);
+                    foreach (KeyValuePair<string, byte[]> e in IconSet(ICONS)) File.WriteAllBytes(Path.Combine(dir, e.Key), e.Value);
+                }
+            }))
+            {
+                Assert.Equal(15, FormActions(app).getDiagramSettingsCount());
+                app.Click("図面");
+                Assert.Equal(MessageProperties.GetMessage(MessageProperties.MSG_KEYERR_DIAGRAMPAGEMAX), app.AnswerMessageBoxByText(DialogResult.OK));
+            }
+        }
+
+        [Fact]
+        public void AreaHitTestIncludesTheEdgesAndPageAreasComeBeforeDefaultOnes()
+        {
+            UserAreaManager areas = new UserAreaManager();
+            areas.Add("1.1.1.1", "A", new Rectangle(100, 100, 50, 50));
+            areas.Add(UserAreaManager.ALL_PAGES, "B", new Rectangle(0, 0, 500, 500));
+            Assert.Equal("A", areas.GetAreaName("1.1.1.1", 150, 100));
+            Assert.Equal("B", areas.GetAreaName("1.1.1.1", 151, 100));
+            Assert.Equal("B", areas.GetAreaName("7.7.7.7", 120, 120));
+            Assert.Null(areas.GetAreaName("7.7.7.7", 501, 0));
+        }
+
+        [Fact]
+        public void ATapIsDownAndUpInOneAreaAndPerformsItsEvents()
+        {
+            List<string> raised = new List<string>();
+            Actions a = ShippedActions(raised);
+            // the toolbox sheet 2.1.1.4: NextPage is the 12th cell (column 1, row 2)
+            Tap(a, "2.1.1.4", 1500, 2500, 2200, 3100);
+            Tap(a, "2.1.1.4", 1500, 2500, 2500, 2500);   // up in the next cell
+            Tap(a, "2.1.1.4", 100, 100, 1500, 2500);     // down outside
+            a.CheckPreseEventUserAreaAfter(AppConfig.ActiveOperateSettingFile, "2.1.1.4", 1500, 2500);  // up only
+            Assert.Equal(new[] { "NextPage" }, raised);
+
+            // default areas on every page, the document-camera sheet too: colour and width of the tapping pen
+            ZCanvasProperties.setCurrentPen("pen-paper");
+            ZCanvasProperties.getPen("pen-paper").PenColor = Color.Pink;
+            Assert.True(a.isDefaultEventUserArea(AppConfig.DefaultTargetApplication, "2.1.1.2", 3350, 7400));
+            Assert.False(a.isDefaultEventUserArea(AppConfig.DefaultTargetApplication, "2.1.1.2", 2000, 2000));
+            Tap(a, "2.1.1.2", 3350, 7400, 3400, 7500);   // color_red
+            Tap(a, "1.1.1.1", 4900, 7400, 4900, 7400);   // pen_width_8
+            Assert.Equal(Color.Red.ToArgb(), ZCanvasProperties.getPen("pen-paper").PenColor.ToArgb());
+            Assert.Equal(8f, ZCanvasProperties.getPen("pen-paper").ShapeWidth);
+
+            // shared-whiteboard toolbar: areas named like the default ones
+            a.CheckComEventUserArea(null, "PrevPage", "BEFORE");
+            a.CheckComEventUserArea(null, "PrevPage", "AFTER");
+            a.CheckComEventUserArea(null, "PrevPage", "BEFORE");
+            a.CheckComEventUserArea(null, "NextPage", "AFTER");
+            Assert.Equal(new[] { "NextPage", "PrevPage" }, raised);
+        }
+
+        [Fact]
+        public void UnreadableSettingsOrPadAreReported()
+        {
+            string bad = Path.Combine(Path.GetTempPath(), "paper-bad-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(bad, "<OperateSetting><ActionArea");
+            string settings = Path.Combine(CommonProperties.Dir_MouseCtrl, "Prese.xml");
+            Assert.Equal(-1, AppConfig.OperateSettingFileLoad(new[] { bad }, CommonProperties.Path_BasePADFile));
+            Assert.Equal(-2, AppConfig.OperateSettingFileLoad(new[] { settings }, bad));
+            Assert.False(AppConfig.DefaultOperateSettingFileLoad(bad, new List<string>()));
+        }
+    }
+}
