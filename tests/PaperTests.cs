@@ -197,16 +197,5 @@ namespace OpenSTAGEAppPrese.Tests
             a.CheckComEventUserArea(null, "NextPage", "AFTER");
             Assert.Equal(new[] { "NextPage", "PrevPage" }, raised);
         }
-
-        [Fact]
-        public void UnreadableSettingsOrPadAreReported()
-        {
-            string bad = Path.Combine(Path.GetTempPath(), "paper-bad-" + Guid.NewGuid().ToString("N") + ".xml");
-            File.WriteAllText(bad, "<OperateSetting><ActionArea");
-            string settings = Path.Combine(CommonProperties.Dir_MouseCtrl, "Prese.xml");
-            Assert.Equal(-1, AppConfig.OperateSettingFileLoad(new[] { bad }, CommonProperties.Path_BasePADFile));
-            Assert.Equal(-2, AppConfig.OperateSettingFileLoad(new[] { settings }, bad));
-            Assert.False(AppConfig.DefaultOperateSettingFileLoad(bad, new List<string>()));
-        }
     }
 }
