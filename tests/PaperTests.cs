@@ -96,6 +96,28 @@ namespace OpenSTAGEAppPrese.Tests
             }
         }
 
+        /// <summary>A pen event as the pen core's listener hands it to the form (on the caller's thread).</summary>
+        private static void Pen(App app, string what, string page, int x, int y)
+        {
+            typeof(MainPreseForm).GetMethod("penListener_Pen" + what + "Event", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app.Form, new object[] { "pen-paper", page, x, y });
+        }
+
+        [Fact]
+        public void PaperButtonsPerformTheirToolBoxFunctionOrSetThePen()
+        {
+            using (App app = App.Start())
+            {
+                List<string> raised = new List<string>();
+                FormActions(app).ActionToolBoxEvent += (s, e) => raised.Add((string)s);
+                Pen(app, "Down", "2.1.1.4", 1500, 2500);   // NextPage on the toolbox sheet
+                Pen(app, "Up", "2.1.1.4", 1600, 2600);
+                Pen(app, "Down", "2.1.1.4", 4900, 7400);   // pen_width_8 of the default strip
+                Pen(app, "Up", "2.1.1.4", 4950, 7450);
+                Assert.Equal(new[] { "NextPage" }, raised);
+                Assert.Equal(8f, ZCanvasProperties.getPen("pen-paper").PenWidth);
+            }
+        }
+
         [Fact]
         public void DiagramButtonRegistersAnIconSetAndATapOnAnIconPastesIt()
         {
