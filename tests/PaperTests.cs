@@ -119,6 +119,31 @@ namespace OpenSTAGEAppPrese.Tests
         }
 
         [Fact]
+        public void SharedWhiteboardToolbarTapsPerformTheirAreaAndStudentsOnlyTheirs()
+        {
+            string xml = Path.Combine(Path.GetTempPath(), "paperinfo-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(xml, "<paperinfo><page x='400' y='400' width='4480' height='6336' zoom='0.8'/><toolbar>"
+                + "<tool name='NextPage' x='400' y='6900' width='500' height='300'/><tool name='color_blue' x='1000' y='6900' width='500' height='300'/></toolbar></paperinfo>");
+            using (App app = App.Start())
+            {
+                // as opening a .ppg holding paperinfo.xml does
+                app.Ui(() => typeof(MainPreseForm).GetField("m_pInfo", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(app.Form, iwb.PaperInfo.paperInfoControl.readPaperInfo(xml)));
+                List<string> raised = new List<string>();
+                FormActions(app).ActionToolBoxEvent += (s, e) => raised.Add((string)s);
+                ZCanvasProperties.getPen("pen-paper").PenColor = Color.Pink;
+                foreach (string page in new[] { "1.1.9.1", "1.1.20.1" })
+                {
+                    Pen(app, "Down", page, 500, 7000);
+                    Pen(app, "Up", page, 600, 7100);
+                }
+                Pen(app, "Down", "1.1.20.1", 1100, 7000);
+                Pen(app, "Up", "1.1.20.1", 1100, 7000);
+                Assert.Equal(new[] { "NextPage" }, raised);
+                Assert.Equal(Color.Blue.ToArgb(), ZCanvasProperties.getPen("pen-paper").PenColor.ToArgb());
+            }
+        }
+
+        [Fact]
         public void DiagramButtonRegistersAnIconSetAndATapOnAnIconPastesIt()
         {
             using (App app = App.Start())
