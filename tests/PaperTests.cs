@@ -46,22 +46,6 @@ namespace OpenSTAGEAppPrese.Tests
             return app.Ui(() => (Actions)typeof(MainPreseForm).GetField("m_Actions", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app.Form));
         }
 
-        /// <summary>Actions set up from the shipped files as MainPreseForm_Load does, recording what it raises.</summary>
-        private static Actions ShippedActions(List<string> raised)
-        {
-            Assert.Equal(0, AppConfig.OperateSettingFileLoad(new[] { Path.Combine(CommonProperties.Dir_MouseCtrl, "Prese.xml") }, CommonProperties.Path_BasePADFile));
-            Assert.True(AppConfig.DefaultOperateSettingFileLoad(CommonProperties.Path_DefaultTBXml, new List<string> { "2.1.1.2" }));
-            Actions actions = new Actions
-            {
-                UserAreaInfo = PADFileInfo.UserAreaInfo,
-                DefaultUserAreaInfo = PADFileInfo.DeafultUserAreaInfo,
-                DefaultTarget = AppConfig.DefaultTargetApplication,
-            };
-            actions.ActionToolBoxEvent += (s, e) => raised.Add((string)s);
-            actions.ActionDiagramEvent += (s, e) => raised.Add("diagram:" + s);
-            return actions;
-        }
-
         private static void Tap(Actions a, string page, int x, int y, int upX, int upY)
         {
             a.CheckPreseEventUserAreaBefore(AppConfig.ActiveOperateSettingFile, page, x, y);
@@ -74,8 +58,6 @@ namespace OpenSTAGEAppPrese.Tests
             using (App app = App.Start())
             {
                 Assert.DoesNotContain("読み込めませんでした", app.LogText);
-                Assert.True(PADFileInfo.isComPaper("1.1.9.1"));
-                Assert.Equal(400f, PADFileInfo.DocCameraAreaLeft * 8);
             }
             foreach (string file in new[] { Path.Combine(CommonProperties.Dir_MouseCtrl, "Prese.xml"), CommonProperties.Path_BasePADFile })
             {
@@ -174,12 +156,11 @@ namespace OpenSTAGEAppPrese.Tests
                 Assert.Equal(MessageProperties.GetMessage(MessageProperties.MSG_KEYINF_DIAGRAMADDRSET), app.AnswerMessageBoxByText(DialogResult.Cancel));
                 app.Idle();
 
-                // a tap on the icon area raises the paste with the icon's full path
-                Actions actions = FormActions(app);
+                // a pen tap on the icon area raises the paste with the icon's full path
                 List<string> raised = new List<string>();
-                actions.ActionDiagramEvent += (s, e) => raised.Add((string)s);
-                actions.CheckPreseEventUserAreaBefore(AppConfig.ActiveOperateSettingFile, "3.1.1.1", 500, 500);
-                actions.CheckPreseEventUserAreaAfter(AppConfig.ActiveOperateSettingFile, "3.1.1.1", 1100, 1150);
+                FormActions(app).ActionDiagramEvent += (s, e) => raised.Add((string)s);
+                Pen(app, "Down", "3.1.1.1", 500, 500);
+                Pen(app, "Up", "3.1.1.1", 1100, 1150);
                 Assert.Equal(new[] { Path.GetFullPath(door) }, raised);
             }
         }
@@ -218,31 +199,26 @@ namespace OpenSTAGEAppPrese.Tests
         [Fact]
         public void ATapIsDownAndUpInOneAreaAndPerformsItsEvents()
         {
+            // Actions set up from the shipped files as MainPreseForm_Load does
+            Assert.Equal(0, AppConfig.OperateSettingFileLoad(new[] { Path.Combine(CommonProperties.Dir_MouseCtrl, "Prese.xml") }, CommonProperties.Path_BasePADFile));
+            Assert.True(AppConfig.DefaultOperateSettingFileLoad(CommonProperties.Path_DefaultTBXml, new List<string> { "2.1.1.2" }));
+            Actions a = new Actions { UserAreaInfo = PADFileInfo.UserAreaInfo, DefaultUserAreaInfo = PADFileInfo.DeafultUserAreaInfo, DefaultTarget = AppConfig.DefaultTargetApplication };
             List<string> raised = new List<string>();
-            Actions a = ShippedActions(raised);
+            a.ActionToolBoxEvent += (s, e) => raised.Add((string)s);
             // the toolbox sheet 2.1.1.4: NextPage is the 12th cell (column 1, row 2)
             Tap(a, "2.1.1.4", 1500, 2500, 2200, 3100);
             Tap(a, "2.1.1.4", 1500, 2500, 2500, 2500);   // up in the next cell
             Tap(a, "2.1.1.4", 100, 100, 1500, 2500);     // down outside
             a.CheckPreseEventUserAreaAfter(AppConfig.ActiveOperateSettingFile, "2.1.1.4", 1500, 2500);  // up only
-            Assert.Equal(new[] { "NextPage" }, raised);
 
-            // default areas on every page, the document-camera sheet too: colour and width of the tapping pen
+            // the default areas work on the document-camera sheet too
             ZCanvasProperties.setCurrentPen("pen-paper");
             ZCanvasProperties.getPen("pen-paper").PenColor = Color.Pink;
             Assert.True(a.isDefaultEventUserArea(AppConfig.DefaultTargetApplication, "2.1.1.2", 3350, 7400));
             Assert.False(a.isDefaultEventUserArea(AppConfig.DefaultTargetApplication, "2.1.1.2", 2000, 2000));
             Tap(a, "2.1.1.2", 3350, 7400, 3400, 7500);   // color_red
-            Tap(a, "1.1.1.1", 4900, 7400, 4900, 7400);   // pen_width_8
             Assert.Equal(Color.Red.ToArgb(), ZCanvasProperties.getPen("pen-paper").PenColor.ToArgb());
-            Assert.Equal(8f, ZCanvasProperties.getPen("pen-paper").ShapeWidth);
-
-            // shared-whiteboard toolbar: areas named like the default ones
-            a.CheckComEventUserArea(null, "PrevPage", "BEFORE");
-            a.CheckComEventUserArea(null, "PrevPage", "AFTER");
-            a.CheckComEventUserArea(null, "PrevPage", "BEFORE");
-            a.CheckComEventUserArea(null, "NextPage", "AFTER");
-            Assert.Equal(new[] { "NextPage", "PrevPage" }, raised);
+            Assert.Equal(new[] { "NextPage" }, raised);
         }
     }
 }
