@@ -1,4 +1,7 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 
 namespace JPEGImageControl
 {
@@ -10,9 +13,29 @@ namespace JPEGImageControl
         /// <summary>
         /// JPEG画像が読めればPNGとして書き出します。
         /// </summary>
+        /// <param name="jpegPath">書画カメラが出力したJPEG画像のパス</param>
+        /// <param name="pngPath">書き出すPNG画像のパス</param>
+        /// <returns>JPEG画像として読めてPNGを書き出せた場合 true</returns>
         public bool CheckImage(string jpegPath, string pngPath)
         {
-            throw new NotImplementedException("issue 7");
+            try
+            {
+                using (FileStream stream = File.OpenRead(jpegPath))
+                using (Image image = Image.FromStream(stream))
+                {
+                    if (!image.RawFormat.Equals(ImageFormat.Jpeg))
+                    {
+                        return false;
+                    }
+                    Directory.CreateDirectory(Path.GetDirectoryName(pngPath));
+                    image.Save(pngPath, ImageFormat.Png);
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }
