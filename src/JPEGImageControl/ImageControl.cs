@@ -27,7 +27,6 @@ namespace JPEGImageControl
                     {
                         return false;
                     }
-                    Directory.CreateDirectory(Path.GetDirectoryName(pngPath));
                     image.Save(pngPath, ImageFormat.Png);
                     return true;
                 }
