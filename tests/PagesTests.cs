@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using iwb.OpenSTAGE.Common;
+using iwb.OpenSTAGEAppPreseControl;
+using Xunit;
+
+namespace OpenSTAGEAppPrese.Tests
+{
+    /// <summary>Makes the test .ppg: three 800x600 pages (red, green, blue), a line and a rectangle on the second.</summary>
+    internal static class TestPpg
+    {
+        public static readonly string[] Pages = { "1.1.1.2", "1.1.1.10", "1.1.2.1" };
+
+        public static string Make(string name = "three")
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "pages-test-" + Guid.NewGuid().ToString("N"));
+            string src = Path.Combine(dir, "src");
+            Directory.CreateDirectory(src);
+            Color[] colors = { Color.Red, Color.Lime, Color.Blue };
+            for (int i = 0; i < 3; i++)
+            {
+                using (Bitmap b = new Bitmap(800, 600))
+                using (Graphics g = Graphics.FromImage(b))
+                {
+                    g.Clear(colors[i]);
+                    b.SetResolution(96, 96);
+                    b.Save(Path.Combine(src, Pages[i] + ".png"));
+                }
+            }
+            ZCanvas page = new ZCanvas(Path.Combine(src, Pages[1] + ".png"));
+            StrokeShape line = new StrokeShape("P1", Color.Black, 10, false);
+            line.AddPoint(new PointF(100, 100));
+            line.AddPoint(new PointF(700, 100));
+            RectangleShape rect = new RectangleShape("P2", Color.Yellow, 10, new PointF(300, 300));
+            rect.End = new PointF(500, 500);
+            page.Shapes.Add(line);
+            page.Shapes.Add(rect);
+            page.SavePageData(Path.Combine(src, Pages[1] + ".bin"));
+            string ppg = Path.Combine(dir, name + ".ppg");
+            using (ZipFile zip = new ZipFile(ppg, 4, FileMode.Create))
+            {
+                foreach (string file in Directory.GetFiles(src))
+                {
+                    zip.Add(file, Path.GetFileName(file));
+                }
+            }
+            return ppg;
+        }
+    }
+
+    [Collection("app")]
+    public class PagesTests
+    {
+        private static CanvasView View(App app)
+        {
+            return app.Ui(() => app.Form.Controls.OfType<CanvasView>().First());
+        }
+
+        private static void Open(App app, string ppg)
+        {
+            app.Click("開く");
+            app.AnswerFileDialog(ppg);
+            App.Wait(() => app.Ui(() => app.Form.Text.EndsWith(Path.GetFileName(ppg)) && app.Form.Visible), "opened " + ppg);
+            app.Idle();
+        }
+
+        /// <summary>Raises a toolbox event that has no button yet (the dust sub-menu), as the toolbox would.</summary>
+        private static void Raise(App app, string name)
+        {
+            app.Post(() => ((EventHandler)typeof(ToolBox).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app.ToolBox))(app.ToolBox, EventArgs.Empty));
+        }
+
+        /// <summary>Answers the message box by its button text (Mono's buttons don't all carry their DialogResult).</summary>
+        private static string Answer(App app, DialogResult answer)
+        {
+            Form box = null;
+            App.Wait(() => (box = app.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm"))) != null, "message box");
+            return app.Ui(() =>
+            {
+                BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+                ((Button[])box.GetType().GetField("buttons", flags).GetValue(box)).First(b => b != null && b.Text == answer.ToString()).PerformClick();
+                return (string)box.GetType().GetField("msgbox_text", flags).GetValue(box);
+            });
+        }
+
+        private static string Shown(App app)
+        {
+            return app.Ui(() => View(app).GetSelectedCanvas().PageName);
+        }
+
+        private static void Type1(string home)
+        {
+            string dir = Path.Combine(home, "OpenSTAGE", "Adapter2");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "AppSettings_Prese.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppSettings_Prese.xml")).Replace("<Mainformtype>0<", "<Mainformtype>1<"));
+        }
+
+        /// <summary>Colour of the image at a point given as fractions of its size.</summary>
+        private static Color At(string image, float fx, float fy)
+        {
+            using (Bitmap b = new Bitmap(image))
+            {
+                return b.GetPixel((int)(b.Width * fx), (int)(b.Height * fy));
+            }
+        }
+
+        /// <summary>True when the image shows the second test page: green, with the black line at 1/6 of its height.</summary>
+        private static bool IsPage2(string image)
+        {
+            Color line = At(image, 0.5f, 1 / 6f), ground = At(image, 0.5f, 0.3f);
+            return line.R < 80 && line.G < 80 && ground.G > 180 && ground.R < 80;
+        }
+
+        [Fact]
+        public void OpenPageThroughZoomAndResize()
+        {
+            string ppg = TestPpg.Make();
+            using (App app = App.Start(prepare: Type1))
+            {
+                Open(app, ppg);
+                CanvasView view = View(app);
+                Assert.Equal(TestPpg.Pages, app.Ui(() => view.CanvasList.Select(c => c.PageName).ToArray()));
+                Assert.Equal("1.1.1.2", Shown(app));
+                Assert.Equal(2, app.Ui(() => view.CanvasList[1].Shapes.Count));
+                Assert.False(app.Ui(() => app.ToolBox.PrevPageButton.BtnEnabled));
+
+                app.Click("次へ"); app.Click("次へ"); app.Idle();
+                Assert.Equal("1.1.2.1", Shown(app));
+                Assert.False(app.Ui(() => app.ToolBox.NextPageButton.BtnEnabled));
+                app.Click("前へ"); app.Idle();
+                Assert.Equal("1.1.1.10", Shown(app));
+                Assert.True(app.Ui(() => app.ToolBox.NextPageButton.BtnEnabled && app.ToolBox.PrevPageButton.BtnEnabled));
+                app.Click("直前"); app.Idle();
+                Assert.Equal("1.1.2.1", Shown(app));
+
+                // zoom steps through zoomList and stops at its ends
+                float[] steps = ZCanvasProperties.zoomList;
+                foreach (float step in steps.Skip(1).Concat(new[] { steps.Last() }))
+                {
+                    app.Click("拡大"); app.Idle();
+                    Assert.Equal(step, app.Ui(() => view.Zoom));
+                }
+                Assert.True(app.Ui(() => view.GetSelectedCanvas().Width > view.CanvasPanel.ClientSize.Width));
+                for (int i = 0; i < steps.Length; i++)
+                {
+                    app.Click("縮小");
+                }
+                app.Idle();
+                Assert.Equal(1f, app.Ui(() => view.Zoom));
+
+                // Mainformtype 1: resizing re-fits every page
+                app.Ui(() => app.Form.Size = new Size(500, 700));
+                app.Idle();
+                Assert.All(app.Ui(() => view.CanvasList.Select(c => c.Width).ToList()), w => Assert.InRange(w, 400, 500));
+
+                string text = Path.Combine(Path.GetDirectoryName(ppg), "notes.ppg");
+                File.WriteAllText(text, "not a zip");
+                app.Click("開く");
+                app.AnswerFileDialog(text);
+                Assert.Contains("読み込めませんでした", Answer(app, DialogResult.OK));
+                Assert.Equal("1.1.2.1", Shown(app));
+            }
+        }
+    }
+}
