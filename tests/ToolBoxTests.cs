@@ -179,7 +179,7 @@ namespace OpenSTAGEAppPrese.Tests
             }
         }
 
-        [Fact(Skip = "ページの表示（pages issue の ZCanvas）が入ってから")]
+        [Fact]
         public void PageButtonsDustBoxPenListAndDiagramPaste()
         {
             using (App app = App.Start())
