@@ -211,7 +211,34 @@ namespace iwb.OpenSTAGEAppPreseControl
             return canvas;
         }
 
-        public ZCanvas CreateDocCameraCanvas(string pageName, string dir, string imagePath, int width, int height, float zoom, Size clientSize) { throw new NotImplementedException("issue 7"); }
+        /// <summary>
+        /// 書画カメラの画像から、書画カメラ範囲に重なるページを作業フォルダに作ります（一覧には加えません）。
+        /// 画像全体が範囲の幅・高さ（ペン座標）になるように解像度を設定します。
+        /// </summary>
+        /// <param name="pageName">書画カメラページのアドレス</param>
+        /// <param name="dir">作業フォルダ</param>
+        /// <param name="imagePath">書画カメラの画像から作ったPNGのパス</param>
+        /// <param name="width">書画カメラ範囲の幅（ペン座標）</param>
+        /// <param name="height">書画カメラ範囲の高さ（ペン座標）</param>
+        /// <param name="zoom">呼び出し側の表示倍率（ページの拡大・縮小の段階はビューの段階に合わせます）</param>
+        /// <param name="clientSize">ページを収める表示領域</param>
+        public ZCanvas CreateDocCameraCanvas(string pageName, string dir, string imagePath, int width, int height, float zoom, Size clientSize)
+        {
+            string path = Path.Combine(dir, pageName + ".png");
+            using (Bitmap image = ZCanvas.LoadBitmap(imagePath))
+            {
+                image.SetResolution(image.Width * 677.28f / width, image.Height * 677.28f / height);
+                image.Save(path, ImageFormat.Png);
+            }
+            ZCanvas canvas = new ZCanvas(path);
+            canvas.setBaseImgSize(canvas.BaseImgSize, getImageZoom(canvas.BaseImgSize, clientSize));
+            if (!canvas.saveZoomFile())
+            {
+                return null;
+            }
+            canvas.ViewZoom = _zoom;
+            return canvas;
+        }
 
         /// <summary>
         /// 画像が表示領域に収まる拡大率を返します。表示領域が 0x0 ならこのビューの大きさに収めます。
