@@ -3781,7 +3781,8 @@ namespace iwb.OpenSTAGEAppPrese
             {
 
                 //格納されているファイルを抽出
-                List<string> _fileInfos = new List<string>(Directory.GetFiles(directoryPath, "*.JPG"));
+                // Mono は検索パターンの大文字小文字を区別するため、すべて取得して下の正規表現で絞る
+                List<string> _fileInfos = new List<string>(Directory.GetFiles(directoryPath, "*"));
 
                 if (_fileInfos == null || _fileInfos.Count == 0)
                 {

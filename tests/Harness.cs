@@ -30,6 +30,11 @@ namespace OpenSTAGEAppPrese.Tests
             Directory.CreateDirectory(ConfigHome);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
             if (prepare != null) prepare(ConfigHome);
+            // a new process starts with fresh shared state
+            ZCanvasProperties.WORK_DIR = null;
+            ZCanvasProperties.WORKFORIMG_DIR = null;
+            ZCanvasProperties.IsUpdate = false;
+            ZCanvasProperties.newPagesInit();
             _thread = new Thread(() => Program.Main(args));
             _thread.SetApartmentState(ApartmentState.STA);
             _thread.IsBackground = true;

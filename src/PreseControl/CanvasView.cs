@@ -213,23 +213,19 @@ namespace iwb.OpenSTAGEAppPreseControl
 
         /// <summary>
         /// 書画カメラの画像から、書画カメラ範囲に重なるページを作業フォルダに作ります（一覧には加えません）。
-        /// 画像全体が範囲の幅・高さ（ペン座標）になるように解像度を設定します。
+        /// 書画カメラ範囲のペン座標は SelectedCanvasW_85 / SelectedCanvasH_85 で画像全体に換算されます。
         /// </summary>
         /// <param name="pageName">書画カメラページのアドレス</param>
         /// <param name="dir">作業フォルダ</param>
         /// <param name="imagePath">書画カメラの画像から作ったPNGのパス</param>
-        /// <param name="width">書画カメラ範囲の幅（ペン座標）</param>
-        /// <param name="height">書画カメラ範囲の高さ（ペン座標）</param>
+        /// <param name="width">書画カメラ範囲の幅（ペン座標。換算はフォームが行うため使用しません）</param>
+        /// <param name="height">書画カメラ範囲の高さ（ペン座標。同上）</param>
         /// <param name="zoom">呼び出し側の表示倍率（ページの拡大・縮小の段階はビューの段階に合わせます）</param>
         /// <param name="clientSize">ページを収める表示領域</param>
         public ZCanvas CreateDocCameraCanvas(string pageName, string dir, string imagePath, int width, int height, float zoom, Size clientSize)
         {
             string path = Path.Combine(dir, pageName + ".png");
-            using (Bitmap image = ZCanvas.LoadBitmap(imagePath))
-            {
-                image.SetResolution(image.Width * 677.28f / width, image.Height * 677.28f / height);
-                image.Save(path, ImageFormat.Png);
-            }
+            File.Copy(imagePath, path, true);
             ZCanvas canvas = new ZCanvas(path);
             canvas.setBaseImgSize(canvas.BaseImgSize, getImageZoom(canvas.BaseImgSize, clientSize));
             if (!canvas.saveZoomFile())
