@@ -97,6 +97,11 @@ namespace iwb.MouseControl
         /// </summary>
         private void raisePen(Action raise)
         {
+            // 開く・保存でUIスレッドが止まっている間に届いたイベントもその場で捨てる
+            if (!isPenReceive)
+            {
+                return;
+            }
             OnUi(() =>
             {
                 if (isPenReceive)
