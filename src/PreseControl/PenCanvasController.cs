@@ -21,8 +21,11 @@ namespace iwb.OpenSTAGEAppPreseControl
         /// <summary>操作の種類です。AppPenMode の時だけ描画します。</summary>
         public MODE Mode;
 
+        /// <summary>ペンのシリアル番号です。</summary>
         protected readonly string _penSerial;
+        /// <summary>描くページです。</summary>
         protected readonly ZCanvas _canvas;
+        /// <summary>何を描くかのステートです。</summary>
         protected readonly ZCanvasState _state;
 
         /// <summary>操作中の図形です。</summary>
@@ -32,6 +35,7 @@ namespace iwb.OpenSTAGEAppPreseControl
         /// <summary>直前の点です。</summary>
         private PointF _lastPoint;
 
+        /// <summary>コンストラクタ。ペンダウンごとに作ります。</summary>
         protected PenCanvasController(string penSerial, ZCanvas canvas, ZCanvasState state)
         {
             _penSerial = penSerial;
@@ -90,8 +94,10 @@ namespace iwb.OpenSTAGEAppPreseControl
     /// </summary>
     public class PresePenCanvasController : PenCanvasController
     {
+        /// <summary>コンストラクタ。</summary>
         public PresePenCanvasController(string penSerial, ZCanvas canvas, ZCanvasState state) : base(penSerial, canvas, state) { }
 
+        /// <summary>ペン座標をページ画像の画素座標にします。</summary>
         protected override PointF toImagePoint(int x, int y)
         {
             return _canvas.PenToImagePoint(x, y);
@@ -103,6 +109,7 @@ namespace iwb.OpenSTAGEAppPreseControl
     /// </summary>
     public class ProjectorPenCanvasController : PenCanvasController
     {
+        /// <summary>コンストラクタ。</summary>
         public ProjectorPenCanvasController(string penSerial, ZCanvas canvas, ZCanvasState state) : base(penSerial, canvas, state) { }
 
         /// <summary>画面座標をキャンバス上の位置にし、表示の拡大率で割ります。</summary>

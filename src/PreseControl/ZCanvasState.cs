@@ -73,6 +73,7 @@ namespace iwb.OpenSTAGEAppPreseControl
     /// <summary>線の描き始めの共通処理。</summary>
     internal static class ZCanvasStateStroke
     {
+        /// <summary>最初の点を加えてページに追加します。</summary>
         internal static Shape Begin(ZCanvas canvas, StrokeShape stroke, PointF p)
         {
             stroke.AddPoint(p);
