@@ -100,7 +100,7 @@ namespace OpenSTAGEAppPrese.Tests
                 Jpeg(Path.Combine(_watchDir, "TITLE0001.jpg"), Color.Black);
                 App.Wait(() => !File.Exists(Path.Combine(_watchDir, "TITLE0001.jpg")), "title deleted");
                 File.WriteAllText(Path.Combine(_watchDir, "broken.jpg"), "not a jpeg");
-                Assert.StartsWith("書画カメラのページを作成できませんでした。", app.AnswerMessageBoxByText(DialogResult.OK));
+                Assert.StartsWith("書画カメラのページを作成できませんでした。", app.AnswerMessageBox(DialogResult.OK));
                 Assert.Equal(0, app.Ui(() => View(app).CanvasList.Count));
                 Assert.Empty(Directory.GetFiles(Path.Combine(_watchDir, "Backup")));
             }

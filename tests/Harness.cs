@@ -118,7 +118,8 @@ namespace OpenSTAGEAppPrese.Tests
         }
 
         /// <summary>
-        /// Waits for a modal message box, returns its text and answers it with the given button.
+        /// Waits for a modal message box, returns its text and answers it with the given button
+        /// (found by its text first: Mono's buttons don't all carry their DialogResult).
         /// </summary>
         public string AnswerMessageBox(DialogResult answer)
         {
@@ -128,7 +129,7 @@ namespace OpenSTAGEAppPrese.Tests
             {
                 string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
                 Button[] buttons = (Button[])box.GetType().GetField("buttons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
-                buttons.First(b => b != null && b.DialogResult == answer).PerformClick();
+                (buttons.FirstOrDefault(b => b != null && b.Text == answer.ToString()) ?? buttons.First(b => b != null && b.DialogResult == answer)).PerformClick();
                 return text;
             });
         }
@@ -217,23 +218,6 @@ namespace OpenSTAGEAppPrese.Tests
                 }
                 _thread.Join(10000);
             }
-        }
-
-        /// <summary>
-        /// Like AnswerMessageBox, for Mono's message box whose buttons carry no DialogResult:
-        /// clicks the button whose text is the answer's name ("OK", "Cancel", "Yes", "No").
-        /// </summary>
-        public string AnswerMessageBoxByText(DialogResult answer)
-        {
-            Form box = null;
-            Wait(() => (box = Ui(() => OpenForms().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"))) != null, "message box");
-            return Ui(() =>
-            {
-                string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
-                Button[] buttons = (Button[])box.GetType().GetField("buttons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
-                buttons.First(b => b != null && (b.DialogResult == answer || b.Text == answer.ToString())).PerformClick();
-                return text;
-            });
         }
     }
 }

@@ -141,7 +141,7 @@ namespace OpenSTAGEAppPrese.Tests
                 {
                     app.Click("図面");
                     app.AnswerFileDialog(zip);
-                    Assert.StartsWith(MessageProperties.GetMessage(MessageProperties.MSG_KEYERR_DIAGRAMSETZIP), app.AnswerMessageBoxByText(DialogResult.OK));
+                    Assert.StartsWith(MessageProperties.GetMessage(MessageProperties.MSG_KEYERR_DIAGRAMSETZIP), app.AnswerMessageBox(DialogResult.OK));
                 }
                 Assert.Equal(0, FormActions(app).getDiagramSettingsCount());
 
@@ -153,7 +153,7 @@ namespace OpenSTAGEAppPrese.Tests
                 // the same name asks before overwriting
                 app.Click("図面");
                 app.AnswerFileDialog(Zip("3.1.1.1.zip", IconSet(ICONS)));
-                Assert.Equal(MessageProperties.GetMessage(MessageProperties.MSG_KEYINF_DIAGRAMADDRSET), app.AnswerMessageBoxByText(DialogResult.Cancel));
+                Assert.Equal(MessageProperties.GetMessage(MessageProperties.MSG_KEYINF_DIAGRAMADDRSET), app.AnswerMessageBox(DialogResult.Cancel));
                 app.Idle();
 
                 // a pen tap on the icon area raises the paste with the icon's full path
@@ -180,7 +180,7 @@ namespace OpenSTAGEAppPrese.Tests
             {
                 Assert.Equal(15, FormActions(app).getDiagramSettingsCount());
                 app.Click("図面");
-                Assert.Equal(MessageProperties.GetMessage(MessageProperties.MSG_KEYERR_DIAGRAMPAGEMAX), app.AnswerMessageBoxByText(DialogResult.OK));
+                Assert.Equal(MessageProperties.GetMessage(MessageProperties.MSG_KEYERR_DIAGRAMPAGEMAX), app.AnswerMessageBox(DialogResult.OK));
             }
         }
 

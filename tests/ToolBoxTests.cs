@@ -47,8 +47,7 @@ namespace OpenSTAGEAppPrese.Tests
                     App.Wait(() => app.Ui(() => app.ToolBox.IsShowDialog), text + " handler");
                     if (text == "印刷")
                     {
-                        // Mono の OK だけのメッセージボックスは、OK ボタンの DialogResult が None
-                        Assert.Contains("印刷できませんでした。", app.AnswerMessageBox(DialogResult.None));
+                        Assert.Contains("印刷できませんでした。", app.AnswerMessageBox(DialogResult.OK));
                     }
                     else
                     {
