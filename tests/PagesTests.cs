@@ -69,6 +69,15 @@ namespace OpenSTAGEAppPrese.Tests
             app.Idle();
         }
 
+        /// <summary>Points the form's next file dialog at an empty folder: Mono's dialog makes thumbnails of the images
+        /// in the folder it shows on a thread that deadlocks or crashes when the dialog is answered meanwhile.</summary>
+        private static void EmptyDialogFolder(App app)
+        {
+            string empty = Path.Combine(Path.GetTempPath(), "pages-test-empty");
+            Directory.CreateDirectory(empty);
+            typeof(iwb.OpenSTAGEAppPrese.MainPreseForm).GetField("_ppgDir", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(app.Form, empty);
+        }
+
         /// <summary>Raises a toolbox event that has no button yet (the dust sub-menu), as the toolbox would.</summary>
         private static void Raise(App app, string name)
         {
@@ -109,11 +118,16 @@ namespace OpenSTAGEAppPrese.Tests
             }
         }
 
+        /// <summary>The colour rounded to 0 or 255 per channel.</summary>
+        private static string Rgb(Color c)
+        {
+            return string.Join(",", new[] { c.R, c.G, c.B }.Select(v => v > 127 ? 255 : 0));
+        }
+
         /// <summary>True when the image shows the second test page: green, with the black line at 1/6 of its height.</summary>
         private static bool IsPage2(string image)
         {
-            Color line = At(image, 0.5f, 1 / 6f), ground = At(image, 0.5f, 0.3f);
-            return line.R < 80 && line.G < 80 && ground.G > 180 && ground.R < 80;
+            return Rgb(At(image, 0.5f, 1 / 6f)) == "0,0,0" && Rgb(At(image, 0.5f, 0.3f)) == "0,255,0";
         }
 
         [Fact]
@@ -164,6 +178,113 @@ namespace OpenSTAGEAppPrese.Tests
                 app.AnswerFileDialog(text);
                 Assert.Contains("読み込めませんでした", Answer(app, DialogResult.OK));
                 Assert.Equal("1.1.2.1", Shown(app));
+            }
+        }
+
+        [Fact]
+        public void PasteBackupSaveQuestionsSaveAndReopen()
+        {
+            string ppg = TestPpg.Make(), dir = Path.GetDirectoryName(ppg), png = Path.Combine(dir, "img.png");
+            using (Bitmap b = new Bitmap(100, 50)) { b.Save(png); }
+            using (App app = App.Start())
+            {
+                CanvasView view = View(app);
+                Func<int> shapes = () => app.Ui(() => view.CanvasList[0].Shapes.Count);
+                Action paste = () => { int n = shapes(); EmptyDialogFolder(app); app.Click("画像貼付"); app.AnswerFileDialog(png); App.Wait(() => shapes() == n + 1, "pasted"); };
+                Open(app, ppg);
+                paste();
+                Assert.True(ZCanvasProperties.IsUpdate);
+                using (ZipFile zip = new ZipFile(Path.Combine(Path.GetTempPath(), "InteractiveWhiteboardforDORDARIOBackUp.ppg")))
+                {
+                    zip.ExtractAll(Path.Combine(dir, "backup"));
+                }
+                Assert.True(File.Exists(Path.Combine(dir, "backup", "1.1.1.2.bin")));
+
+                app.Click("開く");
+                Assert.Equal("編集中の内容を保存しますか？", Answer(app, DialogResult.Cancel));
+                app.Click("開く");
+                Answer(app, DialogResult.No);
+                app.AnswerFileDialog(ppg);
+                App.Wait(() => shapes() == 0, "reopened without the paste");
+
+                string saved = Path.Combine(dir, "saved.ppg"), saved2 = Path.Combine(dir, "saved2.ppg");
+                paste();
+                app.Click("保存");
+                app.AnswerFileDialog(saved);
+                App.Wait(() => !ZCanvasProperties.IsUpdate, "saved");
+                paste();
+                app.Click("開く");
+                Answer(app, DialogResult.Yes);
+                app.AnswerFileDialog(saved2);
+                app.AnswerFileDialog(saved);
+                App.Wait(() => app.Ui(() => app.Form.Text.EndsWith("saved.ppg")), "opened saved.ppg");
+                Assert.IsType<ImageShape>(app.Ui(() => view.CanvasList[0].Shapes.Single()));
+                Assert.Equal(2, app.Ui(() => view.CanvasList[1].Shapes.Count));
+                Assert.True(File.Exists(saved2));
+
+                paste();
+                app.Click("閉じる");
+                Answer(app, DialogResult.Cancel);
+                app.Idle();
+                Assert.False(app.Exited);
+                app.Click("閉じる");
+                Answer(app, DialogResult.No);
+                App.Wait(() => app.Exited, "program end");
+            }
+        }
+
+        [Fact]
+        public void SavePageImagesAndPrintARange()
+        {
+            string ppg = TestPpg.Make(), dir = Path.GetDirectoryName(ppg), pdfDir = "/tmp/cups-pdf";
+            using (App app = App.Start())
+            {
+                Open(app, ppg);
+                app.Click("次へ");
+                foreach (string ext in new[] { "png", "bmp" })
+                {
+                    EmptyDialogFolder(app);
+                    app.Click("画像保存");
+                    app.AnswerFileDialog(Path.Combine(dir, "one." + ext));
+                    App.Wait(() => File.Exists(Path.Combine(dir, "one." + ext)), "image saved");
+                    app.Idle();
+                    Assert.True(IsPage2(Path.Combine(dir, "one." + ext)));
+                }
+                EmptyDialogFolder(app);
+                app.Click("全画像保存");
+                app.AnswerFileDialog(Path.Combine(dir, "all.jpg"));
+                App.Wait(() => Directory.GetFiles(dir, "all_*_003.jpg").Length == 1, "all images saved");
+                app.Idle();
+                Assert.True(IsPage2(Directory.GetFiles(dir, "all_*_002.jpg").Single()));
+
+                string[] before = Directory.Exists(pdfDir) ? Directory.GetFiles(pdfDir) : new string[0];
+                app.Click("印刷");
+                Form dialog = null;
+                App.Wait(() => (dialog = app.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Text == "Print"))) != null, "print dialog");
+                app.Ui(() =>
+                {
+                    List<Control> all = Descendants(dialog).ToList();
+                    all.OfType<RadioButton>().Single(r => r.Text == "Pa&ges").Checked = true;
+                    all.OfType<TextBox>().First().Text = "2";
+                    all.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                });
+                string pdf = null;
+                App.Wait(() => Directory.Exists(pdfDir) && (pdf = Directory.GetFiles(pdfDir, "*.pdf").Except(before).FirstOrDefault()) != null, "printed pdf", 90);
+                System.Threading.Thread.Sleep(2000);
+                System.Diagnostics.Process.Start("gs", "-q -dNOPAUSE -dBATCH -sDEVICE=png16m -r20 -o " + dir + "/p%d.png " + pdf).WaitForExit();
+                Assert.Equal(2, Directory.GetFiles(dir, "p?.png").Length);
+                Assert.Equal("0,255,0", Rgb(At(dir + "/p1.png", 0.3f, 0.5f)));
+                Assert.Contains(Enumerable.Range(1, 99), i => Rgb(At(dir + "/p1.png", 0.5f, i / 100f)) == "0,0,0");
+                Assert.Equal("0,0,255", Rgb(At(dir + "/p2.png", 0.3f, 0.5f)));
+            }
+        }
+
+        private static IEnumerable<Control> Descendants(Control root)
+        {
+            foreach (Control c in root.Controls)
+            {
+                yield return c;
+                foreach (Control d in Descendants(c)) yield return d;
             }
         }
     }

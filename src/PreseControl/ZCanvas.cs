@@ -228,7 +228,11 @@ namespace iwb.OpenSTAGEAppPreseControl
                     render(g, org, new RectangleF(0, 0, page.Width, page.Height));
                 }
                 string ext = Path.GetExtension(path).ToLowerInvariant();
-                page.Save(path, ext == ".jpg" || ext == ".jpeg" ? ImageFormat.Jpeg : ext == ".bmp" ? ImageFormat.Bmp : ImageFormat.Png);
+                // Mono の GDI+ はパスの「\」を区切りとして扱わないため、.NET のファイル操作で開いて書き込む
+                using (FileStream fs = File.Create(path))
+                {
+                    page.Save(fs, ext == ".jpg" || ext == ".jpeg" ? ImageFormat.Jpeg : ext == ".bmp" ? ImageFormat.Bmp : ImageFormat.Png);
+                }
             }
         }
 
