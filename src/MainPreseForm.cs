@@ -1696,7 +1696,8 @@ namespace iwb.OpenSTAGEAppPrese
         private void setBounds()
         {
             // 表示されていないとき
-            if (Left < 0)
+            // Mono では非表示のウィンドウの Left が負にならないため、非表示も条件にする
+            if (Left < 0 || !Visible)
             {
                 showWindow();
 

@@ -279,6 +279,92 @@ namespace OpenSTAGEAppPrese.Tests
             }
         }
 
+        [Fact]
+        public void DustBoxClearPenListNewAndDeletePages()
+        {
+            string ppg = TestPpg.Make();
+            using (App app = App.Start())
+            {
+                Open(app, ppg);
+                CanvasView view = View(app);
+                Func<bool[]> dust = () => app.Ui(() => new[] { app.ToolBox.toolBoxDust.btnClearPageEnabled, app.ToolBox.toolBoxDust.btnClearAllEnabled });
+                app.Click("ゴミ箱"); app.Idle();
+                Assert.Equal(new[] { false, true }, dust());
+
+                app.Click("ペン一覧"); app.Idle();   // the toolbox's pen list selects no pen yet
+                Assert.All(app.Ui(() => view.CanvasList[1].Shapes.ToList()), sh => Assert.False(sh.Visible));
+                app.Ui(() => view.CanvasList[1].PenVisibleChenged(new List<string> { "P2" }));
+                Assert.Equal(new[] { false, true }, app.Ui(() => view.CanvasList[1].Shapes.Select(sh => sh.Visible).ToArray()));
+
+                app.Click("次へ"); app.Click("ゴミ箱"); app.Idle();
+                Assert.Equal(new[] { true, true }, dust());
+                Raise(app, "ClearPageClick");
+                Assert.Equal("このページの描画を消去しますか？", Answer(app, DialogResult.OK));
+                app.Click("ゴミ箱"); app.Idle();
+                Assert.Equal(new[] { false, false }, dust());
+                app.Ui(() => view.CanvasList[2].AddShape(new LineShape("P1", Color.Red, 3, PointF.Empty)));
+                Raise(app, "ClearAllClick");
+                Answer(app, DialogResult.Cancel);
+                Assert.True(app.Ui(() => view.CanvasList[2].isExistShapes()));
+                Raise(app, "ClearAllClick");
+                Answer(app, DialogResult.OK);
+                app.Idle();
+                Assert.False(app.Ui(() => view.CanvasList.Any(c => c.isExistShapes())));
+
+                for (int i = 1; i <= 21; i++)
+                {
+                    app.Click("新規");
+                }
+                app.Idle();
+                Assert.Equal(23, app.Ui(() => view.CanvasList.Count));
+                Assert.Equal("9999.0.0.20", Shown(app));
+                Assert.Equal("9999.0.0.19", app.Ui(() => view.JustBeforeCanvasName));
+                Assert.Equal(new Size(800, 600), app.Ui(() => view.GetSelectedCanvas().BaseImgSize));
+                string png = Path.Combine(ZCanvasProperties.WORK_DIR, "9999.0.0.20.png");
+                Assert.True(File.Exists(png));
+
+                Raise(app, "DeletePageClick");
+                Assert.Equal("このページを削除しますか？", Answer(app, DialogResult.OK));
+                app.Idle();
+                Assert.False(File.Exists(png));
+                Assert.Equal("9999.0.0.19", Shown(app));
+                for (int i = 0; i < 22; i++)
+                {
+                    Raise(app, "DeletePageClick");
+                    Answer(app, DialogResult.OK);
+                }
+                App.Wait(() => app.Ui(() => view.CanvasList.Count == 0 && !app.Form.Visible), "all pages deleted, window hidden");
+                Open(app, ppg);
+            }
+        }
+
+        [Fact]
+        public void BinRoundTripKeepsEveryShape()
+        {
+            string png = Path.Combine(Path.GetDirectoryName(TestPpg.Make()), "src", TestPpg.Pages[0] + ".png"), bin = png + ".bin";
+            ZCanvas page = new ZCanvas(png);
+            StrokeShape marker = new StrokeShape("P1", Color.Yellow, 20, true);
+            marker.AddPoint(new PointF(1, 2));
+            page.Shapes.Add(marker);
+            foreach (string type in new[] { "LineShape", "ArrowLineShape", "RectangleShape", "CircleShape", "TriangleShape" })
+            {
+                TwoPointShape sh = TwoPointShape.Create(type, "P2", Color.Blue, 4, new PointF(5, 6));
+                sh.End = new PointF(70, 80);
+                page.Shapes.Add(sh);
+            }
+            page.PasteShape(png);
+            ZCanvasProperties.IsUpdate = false;
+            page.SavePageData(bin);
+            CanvasList list = new CanvasList();
+            list.Add(png, File.ReadAllBytes(bin));
+            List<Shape> back = list[0].Shapes;
+            Assert.Equal(page.Shapes.Select(sh => sh.GetType()), back.Select(sh => sh.GetType()));
+            Assert.Equal(page.Shapes.Select(sh => sh.Bounds), back.Select(sh => sh.Bounds));
+            Assert.Equal(page.Shapes.Select(sh => sh.PenSerial + sh.Color.ToArgb() + sh.Width), back.Select(sh => sh.PenSerial + sh.Color.ToArgb() + sh.Width));
+            Assert.True(((StrokeShape)back[0]).IsMarker);
+            Assert.Equal(new RectangleF(0, 0, 800, 600), back[6].Bounds);
+        }
+
         private static IEnumerable<Control> Descendants(Control root)
         {
             foreach (Control c in root.Controls)
