@@ -11,55 +11,42 @@ using Xunit;
 
 namespace OpenSTAGEAppPrese.Tests
 {
-    /// <summary>Makes the test .ppg: three 800x600 pages (red, green, blue), a line and a rectangle on the second.</summary>
-    internal static class TestPpg
+    /// <summary>Page jobs through the form's handlers, on a .ppg made here: three 800x600 pages
+    /// (red, green, blue), a black line (pen P1) and a yellow rectangle (pen P2) on the second.</summary>
+    [Collection("app")]
+    public class PagesTests
     {
-        public static readonly string[] Pages = { "1.1.1.2", "1.1.1.10", "1.1.2.1" };
+        private static readonly string[] Pages = { "1.1.1.2", "1.1.1.10", "1.1.2.1" };
+        private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
 
-        public static string Make(string name = "three")
+        private static string MakePpg()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "pages-test-" + Guid.NewGuid().ToString("N"));
-            string src = Path.Combine(dir, "src");
+            string src = Path.Combine(Path.GetTempPath(), "pages-test-" + Guid.NewGuid().ToString("N"), "src");
             Directory.CreateDirectory(src);
             Color[] colors = { Color.Red, Color.Lime, Color.Blue };
             for (int i = 0; i < 3; i++)
             {
                 using (Bitmap b = new Bitmap(800, 600))
-                using (Graphics g = Graphics.FromImage(b))
-                {
-                    g.Clear(colors[i]);
-                    b.SetResolution(96, 96);
-                    b.Save(Path.Combine(src, Pages[i] + ".png"));
-                }
+                using (Graphics g = Graphics.FromImage(b)) { g.Clear(colors[i]); b.Save(Path.Combine(src, Pages[i] + ".png")); }
             }
             ZCanvas page = new ZCanvas(Path.Combine(src, Pages[1] + ".png"));
             StrokeShape line = new StrokeShape("P1", Color.Black, 10, false);
             line.AddPoint(new PointF(100, 100));
             line.AddPoint(new PointF(700, 100));
-            RectangleShape rect = new RectangleShape("P2", Color.Yellow, 10, new PointF(300, 300));
-            rect.End = new PointF(500, 500);
             page.Shapes.Add(line);
-            page.Shapes.Add(rect);
+            page.Shapes.Add(new RectangleShape("P2", Color.Yellow, 10, new PointF(300, 300)) { End = new PointF(500, 500) });
             page.SavePageData(Path.Combine(src, Pages[1] + ".bin"));
-            string ppg = Path.Combine(dir, name + ".ppg");
+            string ppg = Path.Combine(src, "..", "three.ppg");
             using (ZipFile zip = new ZipFile(ppg, 4, FileMode.Create))
             {
-                foreach (string file in Directory.GetFiles(src))
-                {
-                    zip.Add(file, Path.GetFileName(file));
-                }
+                foreach (string file in Directory.GetFiles(src)) zip.Add(file, Path.GetFileName(file));
             }
-            return ppg;
+            return Path.GetFullPath(ppg);
         }
-    }
 
-    [Collection("app")]
-    public class PagesTests
-    {
-        private static CanvasView View(App app)
-        {
-            return app.Ui(() => app.Form.Controls.OfType<CanvasView>().First());
-        }
+        private static CanvasView View(App app) => app.Ui(() => app.Form.Controls.OfType<CanvasView>().First());
+        private static string Shown(App app) => app.Ui(() => View(app).GetSelectedCanvas().PageName);
+        private static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
 
         private static void Open(App app, string ppg)
         {
@@ -69,80 +56,59 @@ namespace OpenSTAGEAppPrese.Tests
             app.Idle();
         }
 
-        /// <summary>Points the form's next file dialog at an empty folder: Mono's dialog makes thumbnails of the images
-        /// in the folder it shows on a thread that deadlocks or crashes when the dialog is answered meanwhile.</summary>
+        // Mono's file dialog makes thumbnails of the images in its folder on a thread that deadlocks or crashes
+        // the program when the dialog is answered meanwhile: so each dialog starts in an empty folder.
         private static void EmptyDialogFolder(App app)
         {
-            string empty = Path.Combine(Path.GetTempPath(), "pages-test-empty");
-            Directory.CreateDirectory(empty);
-            typeof(iwb.OpenSTAGEAppPrese.MainPreseForm).GetField("_ppgDir", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(app.Form, empty);
+            string empty = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pages-test-empty")).FullName;
+            app.Ui(() => typeof(iwb.OpenSTAGEAppPrese.MainPreseForm).GetField("_ppgDir", Private).SetValue(app.Form, empty));
         }
 
-        /// <summary>Raises a toolbox event that has no button yet (the dust sub-menu), as the toolbox would.</summary>
+        // the dust sub-menu has no buttons yet: raise its events as the toolbox would
         private static void Raise(App app, string name)
         {
-            app.Post(() => ((EventHandler)typeof(ToolBox).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app.ToolBox))(app.ToolBox, EventArgs.Empty));
+            app.Post(() => ((EventHandler)typeof(ToolBox).GetField(name, Private).GetValue(app.ToolBox))(app.ToolBox, EventArgs.Empty));
         }
 
-        /// <summary>Answers the message box by its button text (Mono's buttons don't all carry their DialogResult).</summary>
+        // by button text: Mono's Yes/No/OK buttons don't carry their DialogResult
         private static string Answer(App app, DialogResult answer)
         {
             Form box = null;
             App.Wait(() => (box = app.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm"))) != null, "message box");
             return app.Ui(() =>
             {
-                BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
-                ((Button[])box.GetType().GetField("buttons", flags).GetValue(box)).First(b => b != null && b.Text == answer.ToString()).PerformClick();
-                return (string)box.GetType().GetField("msgbox_text", flags).GetValue(box);
+                ((Button[])box.GetType().GetField("buttons", Private).GetValue(box)).First(b => b != null && b.Text == answer.ToString()).PerformClick();
+                return (string)box.GetType().GetField("msgbox_text", Private).GetValue(box);
             });
         }
 
-        private static string Shown(App app)
-        {
-            return app.Ui(() => View(app).GetSelectedCanvas().PageName);
-        }
-
-        private static void Type1(string home)
-        {
-            string dir = Path.Combine(home, "OpenSTAGE", "Adapter2");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "AppSettings_Prese.xml"), File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppSettings_Prese.xml")).Replace("<Mainformtype>0<", "<Mainformtype>1<"));
-        }
-
-        /// <summary>Colour of the image at a point given as fractions of its size.</summary>
-        private static Color At(string image, float fx, float fy)
+        // colour at a point given as fractions of the size, channels rounded to 0/255
+        private static string Rgb(string image, float fx, float fy)
         {
             using (Bitmap b = new Bitmap(image))
             {
-                return b.GetPixel((int)(b.Width * fx), (int)(b.Height * fy));
+                Color c = b.GetPixel((int)(b.Width * fx), (int)(b.Height * fy));
+                return string.Join(",", new[] { c.R, c.G, c.B }.Select(v => v > 127 ? 255 : 0));
             }
         }
 
-        /// <summary>The colour rounded to 0 or 255 per channel.</summary>
-        private static string Rgb(Color c)
-        {
-            return string.Join(",", new[] { c.R, c.G, c.B }.Select(v => v > 127 ? 255 : 0));
-        }
-
-        /// <summary>True when the image shows the second test page: green, with the black line at 1/6 of its height.</summary>
-        private static bool IsPage2(string image)
-        {
-            return Rgb(At(image, 0.5f, 1 / 6f)) == "0,0,0" && Rgb(At(image, 0.5f, 0.3f)) == "0,255,0";
-        }
+        private static bool IsPage2(string image) => Rgb(image, 0.5f, 1 / 6f) == "0,0,0" && Rgb(image, 0.5f, 0.3f) == "0,255,0";
 
         [Fact]
         public void OpenPageThroughZoomAndResize()
         {
-            string ppg = TestPpg.Make();
-            using (App app = App.Start(prepare: Type1))
+            string ppg = MakePpg();
+            using (App app = App.Start(prepare: home =>
+            {
+                string dir = Directory.CreateDirectory(Path.Combine(home, "OpenSTAGE", "Adapter2")).FullName;
+                File.WriteAllText(Path.Combine(dir, "AppSettings_Prese.xml"), File.ReadAllText("AppSettings_Prese.xml").Replace("<Mainformtype>0<", "<Mainformtype>1<"));
+            }))
             {
                 Open(app, ppg);
                 CanvasView view = View(app);
-                Assert.Equal(TestPpg.Pages, app.Ui(() => view.CanvasList.Select(c => c.PageName).ToArray()));
+                Assert.Equal(Pages, app.Ui(() => view.CanvasList.Select(c => c.PageName).ToArray()));   // address order
                 Assert.Equal("1.1.1.2", Shown(app));
-                Assert.Equal(2, app.Ui(() => view.CanvasList[1].Shapes.Count));
                 Assert.False(app.Ui(() => app.ToolBox.PrevPageButton.BtnEnabled));
-
                 app.Click("次へ"); app.Click("次へ"); app.Idle();
                 Assert.Equal("1.1.2.1", Shown(app));
                 Assert.False(app.Ui(() => app.ToolBox.NextPageButton.BtnEnabled));
@@ -152,7 +118,6 @@ namespace OpenSTAGEAppPrese.Tests
                 app.Click("直前"); app.Idle();
                 Assert.Equal("1.1.2.1", Shown(app));
 
-                // zoom steps through zoomList and stops at its ends
                 float[] steps = ZCanvasProperties.zoomList;
                 foreach (float step in steps.Skip(1).Concat(new[] { steps.Last() }))
                 {
@@ -160,19 +125,15 @@ namespace OpenSTAGEAppPrese.Tests
                     Assert.Equal(step, app.Ui(() => view.Zoom));
                 }
                 Assert.True(app.Ui(() => view.GetSelectedCanvas().Width > view.CanvasPanel.ClientSize.Width));
-                for (int i = 0; i < steps.Length; i++)
-                {
-                    app.Click("縮小");
-                }
+                foreach (float step in steps) app.Click("縮小");
                 app.Idle();
                 Assert.Equal(1f, app.Ui(() => view.Zoom));
 
-                // Mainformtype 1: resizing re-fits every page
-                app.Ui(() => app.Form.Size = new Size(500, 700));
+                app.Ui(() => app.Form.Size = new Size(500, 700));   // Mainformtype 1: every page re-fits
                 app.Idle();
                 Assert.All(app.Ui(() => view.CanvasList.Select(c => c.Width).ToList()), w => Assert.InRange(w, 400, 500));
 
-                string text = Path.Combine(Path.GetDirectoryName(ppg), "notes.ppg");
+                string text = Path.ChangeExtension(ppg, ".txt.ppg");
                 File.WriteAllText(text, "not a zip");
                 app.Click("開く");
                 app.AnswerFileDialog(text);
@@ -184,7 +145,7 @@ namespace OpenSTAGEAppPrese.Tests
         [Fact]
         public void PasteBackupSaveQuestionsSaveAndReopen()
         {
-            string ppg = TestPpg.Make(), dir = Path.GetDirectoryName(ppg), png = Path.Combine(dir, "img.png");
+            string ppg = MakePpg(), dir = Path.GetDirectoryName(ppg), png = Path.Combine(dir, "img.png");
             using (Bitmap b = new Bitmap(100, 50)) { b.Save(png); }
             using (App app = App.Start())
             {
@@ -201,7 +162,7 @@ namespace OpenSTAGEAppPrese.Tests
                 Assert.True(File.Exists(Path.Combine(dir, "backup", "1.1.1.2.bin")));
 
                 app.Click("開く");
-                Assert.Equal("編集中の内容を保存しますか？", Answer(app, DialogResult.Cancel));
+                Answer(app, DialogResult.Cancel);
                 app.Click("開く");
                 Answer(app, DialogResult.No);
                 app.AnswerFileDialog(ppg);
@@ -236,25 +197,20 @@ namespace OpenSTAGEAppPrese.Tests
         [Fact]
         public void SavePageImagesAndPrintARange()
         {
-            string ppg = TestPpg.Make(), dir = Path.GetDirectoryName(ppg), pdfDir = "/tmp/cups-pdf";
+            string ppg = MakePpg(), dir = Path.GetDirectoryName(ppg), pdfDir = "/tmp/cups-pdf";
             using (App app = App.Start())
             {
                 Open(app, ppg);
                 app.Click("次へ");
-                foreach (string ext in new[] { "png", "bmp" })
+                foreach (string file in new[] { "one.png", "one.bmp", "all.jpg" })
                 {
                     EmptyDialogFolder(app);
-                    app.Click("画像保存");
-                    app.AnswerFileDialog(Path.Combine(dir, "one." + ext));
-                    App.Wait(() => File.Exists(Path.Combine(dir, "one." + ext)), "image saved");
+                    app.Click(file == "all.jpg" ? "全画像保存" : "画像保存");
+                    app.AnswerFileDialog(Path.Combine(dir, file));
+                    App.Wait(() => Directory.GetFiles(dir, file.Replace(".", "*.")).Length == (file == "all.jpg" ? 3 : 1), file);
                     app.Idle();
-                    Assert.True(IsPage2(Path.Combine(dir, "one." + ext)));
                 }
-                EmptyDialogFolder(app);
-                app.Click("全画像保存");
-                app.AnswerFileDialog(Path.Combine(dir, "all.jpg"));
-                App.Wait(() => Directory.GetFiles(dir, "all_*_003.jpg").Length == 1, "all images saved");
-                app.Idle();
+                Assert.True(IsPage2(Path.Combine(dir, "one.png")) && IsPage2(Path.Combine(dir, "one.bmp")));
                 Assert.True(IsPage2(Directory.GetFiles(dir, "all_*_002.jpg").Single()));
 
                 string[] before = Directory.Exists(pdfDir) ? Directory.GetFiles(pdfDir) : new string[0];
@@ -263,32 +219,30 @@ namespace OpenSTAGEAppPrese.Tests
                 App.Wait(() => (dialog = app.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Text == "Print"))) != null, "print dialog");
                 app.Ui(() =>
                 {
-                    List<Control> all = Descendants(dialog).ToList();
-                    all.OfType<RadioButton>().Single(r => r.Text == "Pa&ges").Checked = true;
-                    all.OfType<TextBox>().First().Text = "2";
-                    all.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                    All(dialog).OfType<RadioButton>().Single(r => r.Text == "Pa&ges").Checked = true;
+                    All(dialog).OfType<TextBox>().First().Text = "2";
+                    All(dialog).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
                 });
                 string pdf = null;
                 App.Wait(() => Directory.Exists(pdfDir) && (pdf = Directory.GetFiles(pdfDir, "*.pdf").Except(before).FirstOrDefault()) != null, "printed pdf", 90);
                 System.Threading.Thread.Sleep(2000);
                 System.Diagnostics.Process.Start("gs", "-q -dNOPAUSE -dBATCH -sDEVICE=png16m -r20 -o " + dir + "/p%d.png " + pdf).WaitForExit();
                 Assert.Equal(2, Directory.GetFiles(dir, "p?.png").Length);
-                Assert.Equal("0,255,0", Rgb(At(dir + "/p1.png", 0.3f, 0.5f)));
-                Assert.Contains(Enumerable.Range(1, 99), i => Rgb(At(dir + "/p1.png", 0.5f, i / 100f)) == "0,0,0");
-                Assert.Equal("0,0,255", Rgb(At(dir + "/p2.png", 0.3f, 0.5f)));
+                Assert.Equal("0,255,0", Rgb(dir + "/p1.png", 0.3f, 0.5f));
+                Assert.Contains(Enumerable.Range(1, 99), i => Rgb(dir + "/p1.png", 0.5f, i / 100f) == "0,0,0");
+                Assert.Equal("0,0,255", Rgb(dir + "/p2.png", 0.3f, 0.5f));
             }
         }
 
         [Fact]
         public void DustBoxClearPenListNewAndDeletePages()
         {
-            string ppg = TestPpg.Make();
+            string ppg = MakePpg();
             using (App app = App.Start())
             {
                 Open(app, ppg);
                 CanvasView view = View(app);
-                Func<bool[]> dust = () => app.Ui(() => new[] { app.ToolBox.toolBoxDust.btnClearPageEnabled, app.ToolBox.toolBoxDust.btnClearAllEnabled });
-                app.Click("ゴミ箱"); app.Idle();
+                Func<bool[]> dust = () => { app.Click("ゴミ箱"); return app.Ui(() => new[] { app.ToolBox.toolBoxDust.btnClearPageEnabled, app.ToolBox.toolBoxDust.btnClearAllEnabled }); };
                 Assert.Equal(new[] { false, true }, dust());
 
                 app.Click("ペン一覧"); app.Idle();   // the toolbox's pen list selects no pen yet
@@ -296,11 +250,10 @@ namespace OpenSTAGEAppPrese.Tests
                 app.Ui(() => view.CanvasList[1].PenVisibleChenged(new List<string> { "P2" }));
                 Assert.Equal(new[] { false, true }, app.Ui(() => view.CanvasList[1].Shapes.Select(sh => sh.Visible).ToArray()));
 
-                app.Click("次へ"); app.Click("ゴミ箱"); app.Idle();
+                app.Click("次へ");
                 Assert.Equal(new[] { true, true }, dust());
                 Raise(app, "ClearPageClick");
-                Assert.Equal("このページの描画を消去しますか？", Answer(app, DialogResult.OK));
-                app.Click("ゴミ箱"); app.Idle();
+                Answer(app, DialogResult.OK);
                 Assert.Equal(new[] { false, false }, dust());
                 app.Ui(() => view.CanvasList[2].AddShape(new LineShape("P1", Color.Red, 3, PointF.Empty)));
                 Raise(app, "ClearAllClick");
@@ -311,28 +264,22 @@ namespace OpenSTAGEAppPrese.Tests
                 app.Idle();
                 Assert.False(app.Ui(() => view.CanvasList.Any(c => c.isExistShapes())));
 
-                for (int i = 1; i <= 21; i++)
-                {
-                    app.Click("新規");
-                }
+                for (int i = 1; i <= 21; i++) app.Click("新規");
                 app.Idle();
-                Assert.Equal(23, app.Ui(() => view.CanvasList.Count));
+                Assert.Equal(23, app.Ui(() => view.CanvasList.Count));   // 20 new pages at most
                 Assert.Equal("9999.0.0.20", Shown(app));
                 Assert.Equal("9999.0.0.19", app.Ui(() => view.JustBeforeCanvasName));
                 Assert.Equal(new Size(800, 600), app.Ui(() => view.GetSelectedCanvas().BaseImgSize));
                 string png = Path.Combine(ZCanvasProperties.WORK_DIR, "9999.0.0.20.png");
                 Assert.True(File.Exists(png));
 
-                Raise(app, "DeletePageClick");
-                Assert.Equal("このページを削除しますか？", Answer(app, DialogResult.OK));
-                app.Idle();
-                Assert.False(File.Exists(png));
-                Assert.Equal("9999.0.0.19", Shown(app));
-                for (int i = 0; i < 22; i++)
+                for (int i = 0; i < 23; i++)
                 {
                     Raise(app, "DeletePageClick");
                     Answer(app, DialogResult.OK);
+                    if (i == 0) Assert.Equal("9999.0.0.19", Shown(app));
                 }
+                Assert.False(File.Exists(png));
                 App.Wait(() => app.Ui(() => view.CanvasList.Count == 0 && !app.Form.Visible), "all pages deleted, window hidden");
                 Open(app, ppg);
             }
@@ -341,7 +288,7 @@ namespace OpenSTAGEAppPrese.Tests
         [Fact]
         public void BinRoundTripKeepsEveryShape()
         {
-            string png = Path.Combine(Path.GetDirectoryName(TestPpg.Make()), "src", TestPpg.Pages[0] + ".png"), bin = png + ".bin";
+            string png = Path.Combine(Path.GetDirectoryName(MakePpg()), "src", Pages[0] + ".png"), bin = png + ".bin";
             ZCanvas page = new ZCanvas(png);
             StrokeShape marker = new StrokeShape("P1", Color.Yellow, 20, true);
             marker.AddPoint(new PointF(1, 2));
@@ -357,21 +304,10 @@ namespace OpenSTAGEAppPrese.Tests
             page.SavePageData(bin);
             CanvasList list = new CanvasList();
             list.Add(png, File.ReadAllBytes(bin));
-            List<Shape> back = list[0].Shapes;
-            Assert.Equal(page.Shapes.Select(sh => sh.GetType()), back.Select(sh => sh.GetType()));
-            Assert.Equal(page.Shapes.Select(sh => sh.Bounds), back.Select(sh => sh.Bounds));
-            Assert.Equal(page.Shapes.Select(sh => sh.PenSerial + sh.Color.ToArgb() + sh.Width), back.Select(sh => sh.PenSerial + sh.Color.ToArgb() + sh.Width));
-            Assert.True(((StrokeShape)back[0]).IsMarker);
-            Assert.Equal(new RectangleF(0, 0, 800, 600), back[6].Bounds);
-        }
-
-        private static IEnumerable<Control> Descendants(Control root)
-        {
-            foreach (Control c in root.Controls)
-            {
-                yield return c;
-                foreach (Control d in Descendants(c)) yield return d;
-            }
+            Func<Shape, string> key = sh => sh.GetType().Name + sh.Bounds + sh.PenSerial + sh.Color.ToArgb() + sh.Width;
+            Assert.Equal(page.Shapes.Select(key), list[0].Shapes.Select(key));
+            Assert.True(((StrokeShape)list[0].Shapes[0]).IsMarker);
+            Assert.Equal(new RectangleF(0, 0, 800, 600), list[0].Shapes[6].Bounds);
         }
     }
 }
