@@ -84,7 +84,14 @@ namespace OpenSTAGEAppPrese.Tests
         /// <summary>Clicks the toolbox button with this text, as the user would, without waiting.</summary>
         public void Click(string text)
         {
-            Post(() => FindButton(ToolBox, text).PerformClick());
+            // Mono's file dialog makes thumbnails of the images in its folder on a thread that deadlocks or
+            // crashes the program when the dialog is answered meanwhile: so each dialog starts in an empty folder
+            string empty = Directory.CreateDirectory(Path.Combine(ConfigHome, "empty")).FullName;
+            Post(() =>
+            {
+                typeof(MainPreseForm).GetField("_ppgDir", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Form, empty);
+                FindButton(ToolBox, text).PerformClick();
+            });
         }
 
         public static Button FindButton(Control root, string text)
@@ -150,6 +157,8 @@ namespace OpenSTAGEAppPrese.Tests
                     return;
                 }
                 ComboBox name = all.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
+                // a path among the recent names would be selected, and that can hang Mono's text box
+                name.Items.Clear();
                 name.Text = path;
                 all.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save" || b.Text == "&Open" || b.Text == "&Save").PerformClick();
             });

@@ -13,13 +13,12 @@ namespace OpenSTAGEAppPrese.Tests
 {
     /// <summary>Page jobs through the form's handlers, on a .ppg made here: three 800x600 pages
     /// (red, green, blue), a black line (pen P1) and a yellow rectangle (pen P2) on the second.</summary>
-    [Collection("app")]
-    public class PagesTests
+    /// <summary>The test .ppg: three 800x600 pages (red, green, blue), a line (pen P1) and a rectangle (pen P2) on the second.</summary>
+    internal static class TestPpg
     {
-        private static readonly string[] Pages = { "1.1.1.2", "1.1.1.10", "1.1.2.1" };
-        private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+        public static readonly string[] Pages = { "1.1.1.2", "1.1.1.10", "1.1.2.1" };
 
-        private static string MakePpg()
+        public static string Make(string name = "three")
         {
             string src = Path.Combine(Path.GetTempPath(), "pages-test-" + Guid.NewGuid().ToString("N"), "src");
             Directory.CreateDirectory(src);
@@ -36,13 +35,19 @@ namespace OpenSTAGEAppPrese.Tests
             page.Shapes.Add(line);
             page.Shapes.Add(new RectangleShape("P2", Color.Yellow, 10, new PointF(300, 300)) { End = new PointF(500, 500) });
             page.SavePageData(Path.Combine(src, Pages[1] + ".bin"));
-            string ppg = Path.Combine(src, "..", "three.ppg");
+            string ppg = Path.Combine(src, "..", name + ".ppg");
             using (ZipFile zip = new ZipFile(ppg, 4, FileMode.Create))
             {
                 foreach (string file in Directory.GetFiles(src)) zip.Add(file, Path.GetFileName(file));
             }
             return Path.GetFullPath(ppg);
         }
+    }
+
+    [Collection("app")]
+    public class PagesTests
+    {
+        private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
 
         private static CanvasView View(App app) => app.Ui(() => app.Form.Controls.OfType<CanvasView>().First());
         private static string Shown(App app) => app.Ui(() => View(app).GetSelectedCanvas().PageName);
@@ -56,30 +61,15 @@ namespace OpenSTAGEAppPrese.Tests
             app.Idle();
         }
 
-        // Mono's file dialog makes thumbnails of the images in its folder on a thread that deadlocks or crashes
-        // the program when the dialog is answered meanwhile: so each dialog starts in an empty folder.
-        private static void EmptyDialogFolder(App app)
+        // chooses in the dust sub-menu, (re)opening it first so that it shows the current drawing
+        private static void Dust(App app, string text)
         {
-            string empty = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pages-test-empty")).FullName;
-            app.Ui(() => typeof(iwb.OpenSTAGEAppPrese.MainPreseForm).GetField("_ppgDir", Private).SetValue(app.Form, empty));
-        }
-
-        // the dust sub-menu has no buttons yet: raise its events as the toolbox would
-        private static void Raise(App app, string name)
-        {
-            app.Post(() => ((EventHandler)typeof(ToolBox).GetField(name, Private).GetValue(app.ToolBox))(app.ToolBox, EventArgs.Empty));
-        }
-
-        // by button text: Mono's Yes/No/OK buttons don't carry their DialogResult
-        private static string Answer(App app, DialogResult answer)
-        {
-            Form box = null;
-            App.Wait(() => (box = app.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm"))) != null, "message box");
-            return app.Ui(() =>
+            app.Ui(() =>
             {
-                ((Button[])box.GetType().GetField("buttons", Private).GetValue(box)).First(b => b != null && b.Text == answer.ToString()).PerformClick();
-                return (string)box.GetType().GetField("msgbox_text", Private).GetValue(box);
+                if (app.ToolBox.SubMenuCtr == app.ToolBox.toolBoxDust) App.FindButton(app.ToolBox, "ゴミ箱").PerformClick();
+                App.FindButton(app.ToolBox, "ゴミ箱").PerformClick();
             });
+            app.Post(() => App.FindButton(app.ToolBox.toolBoxDust, text).PerformClick());
         }
 
         // colour at a point given as fractions of the size, channels rounded to 0/255
@@ -97,7 +87,7 @@ namespace OpenSTAGEAppPrese.Tests
         [Fact]
         public void OpenPageThroughZoomAndResize()
         {
-            string ppg = MakePpg();
+            string ppg = TestPpg.Make();
             using (App app = App.Start(prepare: home =>
             {
                 string dir = Directory.CreateDirectory(Path.Combine(home, "OpenSTAGE", "Adapter2")).FullName;
@@ -106,7 +96,7 @@ namespace OpenSTAGEAppPrese.Tests
             {
                 Open(app, ppg);
                 CanvasView view = View(app);
-                Assert.Equal(Pages, app.Ui(() => view.CanvasList.Select(c => c.PageName).ToArray()));   // address order
+                Assert.Equal(TestPpg.Pages, app.Ui(() => view.CanvasList.Select(c => c.PageName).ToArray()));   // address order
                 Assert.Equal("1.1.1.2", Shown(app));
                 Assert.False(app.Ui(() => app.ToolBox.PrevPageButton.BtnEnabled));
                 app.Click("次へ"); app.Click("次へ"); app.Idle();
@@ -137,7 +127,7 @@ namespace OpenSTAGEAppPrese.Tests
                 File.WriteAllText(text, "not a zip");
                 app.Click("開く");
                 app.AnswerFileDialog(text);
-                Assert.Contains("読み込めませんでした", Answer(app, DialogResult.OK));
+                Assert.Contains("読み込めませんでした", app.AnswerMessageBox(DialogResult.OK));
                 Assert.Equal("1.1.2.1", Shown(app));
             }
         }
@@ -145,13 +135,13 @@ namespace OpenSTAGEAppPrese.Tests
         [Fact]
         public void PasteBackupSaveQuestionsSaveAndReopen()
         {
-            string ppg = MakePpg(), dir = Path.GetDirectoryName(ppg), png = Path.Combine(dir, "img.png");
+            string ppg = TestPpg.Make(), dir = Path.GetDirectoryName(ppg), png = Path.Combine(dir, "img.png");
             using (Bitmap b = new Bitmap(100, 50)) { b.Save(png); }
             using (App app = App.Start())
             {
                 CanvasView view = View(app);
                 Func<int> shapes = () => app.Ui(() => view.CanvasList[0].Shapes.Count);
-                Action paste = () => { int n = shapes(); EmptyDialogFolder(app); app.Click("画像貼付"); app.AnswerFileDialog(png); App.Wait(() => shapes() == n + 1, "pasted"); };
+                Action paste = () => { int n = shapes(); app.Click("画像貼付"); app.AnswerFileDialog(png); App.Wait(() => shapes() == n + 1, "pasted"); };
                 Open(app, ppg);
                 paste();
                 Assert.True(ZCanvasProperties.IsUpdate);
@@ -162,9 +152,9 @@ namespace OpenSTAGEAppPrese.Tests
                 Assert.True(File.Exists(Path.Combine(dir, "backup", "1.1.1.2.bin")));
 
                 app.Click("開く");
-                Answer(app, DialogResult.Cancel);
+                app.AnswerMessageBox(DialogResult.Cancel);
                 app.Click("開く");
-                Answer(app, DialogResult.No);
+                app.AnswerMessageBox(DialogResult.No);
                 app.AnswerFileDialog(ppg);
                 App.Wait(() => shapes() == 0, "reopened without the paste");
 
@@ -175,7 +165,7 @@ namespace OpenSTAGEAppPrese.Tests
                 App.Wait(() => !ZCanvasProperties.IsUpdate, "saved");
                 paste();
                 app.Click("開く");
-                Answer(app, DialogResult.Yes);
+                app.AnswerMessageBox(DialogResult.Yes);
                 app.AnswerFileDialog(saved2);
                 app.AnswerFileDialog(saved);
                 App.Wait(() => app.Ui(() => app.Form.Text.EndsWith("saved.ppg")), "opened saved.ppg");
@@ -185,11 +175,11 @@ namespace OpenSTAGEAppPrese.Tests
 
                 paste();
                 app.Click("閉じる");
-                Answer(app, DialogResult.Cancel);
+                app.AnswerMessageBox(DialogResult.Cancel);
                 app.Idle();
                 Assert.False(app.Exited);
                 app.Click("閉じる");
-                Answer(app, DialogResult.No);
+                app.AnswerMessageBox(DialogResult.No);
                 App.Wait(() => app.Exited, "program end");
             }
         }
@@ -197,14 +187,13 @@ namespace OpenSTAGEAppPrese.Tests
         [Fact]
         public void SavePageImagesAndPrintARange()
         {
-            string ppg = MakePpg(), dir = Path.GetDirectoryName(ppg), pdfDir = "/tmp/cups-pdf";
+            string ppg = TestPpg.Make(), dir = Path.GetDirectoryName(ppg), pdfDir = "/tmp/cups-pdf";
             using (App app = App.Start())
             {
                 Open(app, ppg);
                 app.Click("次へ");
                 foreach (string file in new[] { "one.png", "one.bmp", "all.jpg" })
                 {
-                    EmptyDialogFolder(app);
                     app.Click(file == "all.jpg" ? "全画像保存" : "画像保存");
                     app.AnswerFileDialog(Path.Combine(dir, file));
                     App.Wait(() => Directory.GetFiles(dir, file.Replace(".", "*.")).Length == (file == "all.jpg" ? 3 : 1), file);
@@ -237,7 +226,7 @@ namespace OpenSTAGEAppPrese.Tests
         [Fact]
         public void DustBoxClearPenListNewAndDeletePages()
         {
-            string ppg = MakePpg();
+            string ppg = TestPpg.Make();
             using (App app = App.Start())
             {
                 Open(app, ppg);
@@ -245,22 +234,22 @@ namespace OpenSTAGEAppPrese.Tests
                 Func<bool[]> dust = () => { app.Click("ゴミ箱"); return app.Ui(() => new[] { app.ToolBox.toolBoxDust.btnClearPageEnabled, app.ToolBox.toolBoxDust.btnClearAllEnabled }); };
                 Assert.Equal(new[] { false, true }, dust());
 
-                app.Click("ペン一覧"); app.Idle();   // the toolbox's pen list selects no pen yet
-                Assert.All(app.Ui(() => view.CanvasList[1].Shapes.ToList()), sh => Assert.False(sh.Visible));
-                app.Ui(() => view.CanvasList[1].PenVisibleChenged(new List<string> { "P2" }));
+                app.Click("ペン一覧");
+                app.Idle();
+                app.Ui(() => app.ToolBox.SubMenuCtr.Controls[0].Controls.OfType<CheckBox>().First(c => c.Text == "P1").Checked = false);
                 Assert.Equal(new[] { false, true }, app.Ui(() => view.CanvasList[1].Shapes.Select(sh => sh.Visible).ToArray()));
 
                 app.Click("次へ");
                 Assert.Equal(new[] { true, true }, dust());
-                Raise(app, "ClearPageClick");
-                Answer(app, DialogResult.OK);
+                Dust(app, "ページクリア");
+                app.AnswerMessageBox(DialogResult.OK);
                 Assert.Equal(new[] { false, false }, dust());
                 app.Ui(() => view.CanvasList[2].AddShape(new LineShape("P1", Color.Red, 3, PointF.Empty)));
-                Raise(app, "ClearAllClick");
-                Answer(app, DialogResult.Cancel);
+                Dust(app, "すべてクリア");
+                app.AnswerMessageBox(DialogResult.Cancel);
                 Assert.True(app.Ui(() => view.CanvasList[2].isExistShapes()));
-                Raise(app, "ClearAllClick");
-                Answer(app, DialogResult.OK);
+                Dust(app, "すべてクリア");
+                app.AnswerMessageBox(DialogResult.OK);
                 app.Idle();
                 Assert.False(app.Ui(() => view.CanvasList.Any(c => c.isExistShapes())));
 
@@ -275,8 +264,8 @@ namespace OpenSTAGEAppPrese.Tests
 
                 for (int i = 0; i < 23; i++)
                 {
-                    Raise(app, "DeletePageClick");
-                    Answer(app, DialogResult.OK);
+                    Dust(app, "ページ削除");
+                    app.AnswerMessageBox(DialogResult.OK);
                     if (i == 0) Assert.Equal("9999.0.0.19", Shown(app));
                 }
                 Assert.False(File.Exists(png));
@@ -288,7 +277,7 @@ namespace OpenSTAGEAppPrese.Tests
         [Fact]
         public void BinRoundTripKeepsEveryShape()
         {
-            string png = Path.Combine(Path.GetDirectoryName(MakePpg()), "src", Pages[0] + ".png"), bin = png + ".bin";
+            string png = Path.Combine(Path.GetDirectoryName(TestPpg.Make()), "src", TestPpg.Pages[0] + ".png"), bin = png + ".bin";
             ZCanvas page = new ZCanvas(png);
             StrokeShape marker = new StrokeShape("P1", Color.Yellow, 20, true);
             marker.AddPoint(new PointF(1, 2));

@@ -1,13 +1,17 @@
 using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace iwb.OpenSTAGE.Common
 {
     /// <summary>
-    /// 処理中であることを表示する画面。別スレッドでモーダル表示されます。
+    /// 処理中であることを表示する画面。別スレッドで表示され、メイン画面のスレッドから閉じられます。
     /// </summary>
     public class ProcessingForm : Form
     {
+        /// <summary>Close が呼ばれたことを表示しているスレッドへ知らせます。</summary>
+        private readonly ManualResetEvent _closeRequested = new ManualResetEvent(false);
+
         /// <summary>
         /// コンストラクタ。
         /// </summary>
@@ -15,35 +19,27 @@ namespace iwb.OpenSTAGE.Common
         {
             Text = "処理中...";
             ClientSize = new Size(200, 60);
-            FormBorderStyle = FormBorderStyle.None;
+            FormBorderStyle = FormBorderStyle.FixedToolWindow;
             StartPosition = FormStartPosition.CenterScreen;
             ShowInTaskbar = false;
             TopMost = true;
         }
 
         /// <summary>
-        /// 画面を表示し、閉じるまでこのスレッドでメッセージを処理します。
-        /// Mono ではモーダル表示の開始・終了で他スレッドの画面を無効化・再有効化し、描画と競合して例外になるため、モーダルにはしません。
+        /// 画面（タイトルに「処理中...」）を表示し、Close されるまで待ちます。
+        /// Mono では複数のスレッドがメッセージ処理や描画を行うと X11 と GDI+ の処理が競合して異常終了するため、
+        /// このスレッドではメッセージを処理せず、描画もしません。
         /// </summary>
         public new DialogResult ShowDialog()
         {
-            Application.Run(this);
+            Show();
+            _closeRequested.WaitOne();
+            base.Close();
             return DialogResult.None;
         }
 
-        /// <summary>
-        /// 「処理中...」を描きます。Mono では閉じる途中の別スレッドのウィンドウへの描画が失敗することがあり、その時は描きません。
-        /// </summary>
         protected override void OnPaint(PaintEventArgs e)
         {
-            try
-            {
-                e.Graphics.Clear(BackColor);
-                TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, ForeColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-            }
-            catch (System.Exception)
-            {
-            }
         }
 
         protected override void OnPaintBackground(PaintEventArgs e)
@@ -51,13 +47,13 @@ namespace iwb.OpenSTAGE.Common
         }
 
         /// <summary>
-        /// 画面を閉じます。表示しているスレッド以外から呼ばれた場合は、そのスレッドで閉じます。
+        /// 画面を閉じます。表示しているスレッド以外から呼ばれた場合は、表示しているスレッドが閉じます。
         /// </summary>
         public new void Close()
         {
             if (IsHandleCreated && InvokeRequired)
             {
-                BeginInvoke(new MethodInvoker(base.Close));
+                _closeRequested.Set();
             }
             else
             {
