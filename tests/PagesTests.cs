@@ -275,6 +275,18 @@ namespace OpenSTAGEAppPrese.Tests
         }
 
         [Fact]
+        public void PathGivenAtStartOpensWhenTheCoreSelectsTheProgram()
+        {
+            string ppg = TestPpg.Make();
+            using (App app = App.Start(ppg))
+            {
+                app.Core.AppSelected("", new IntPtr(7));
+                App.Wait(() => app.Ui(() => app.Form.Text.EndsWith("three.ppg") && app.Form.Visible), "opened at start");
+                Assert.Equal(TestPpg.Pages[0], Shown(app));
+            }
+        }
+
+        [Fact]
         public void BinRoundTripKeepsEveryShape()
         {
             string png = Path.Combine(Path.GetDirectoryName(TestPpg.Make()), "src", TestPpg.Pages[0] + ".png"), bin = png + ".bin";

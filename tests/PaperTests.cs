@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
@@ -78,10 +79,11 @@ namespace OpenSTAGEAppPrese.Tests
             }
         }
 
-        /// <summary>A pen event as the pen core's listener hands it to the form (on the caller's thread).</summary>
+        /// <summary>A pen event as the pen core sends it.</summary>
         private static void Pen(App app, string what, string page, int x, int y)
         {
-            typeof(MainPreseForm).GetMethod("penListener_Pen" + what + "Event", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app.Form, new object[] { "pen-paper", page, x, y });
+            if (what == "Down") app.Core.PenDown("pen-paper", page, x, y);
+            else app.Core.PenUp("pen-paper", page, x, y);
         }
 
         [Fact]
@@ -97,6 +99,28 @@ namespace OpenSTAGEAppPrese.Tests
                 Pen(app, "Up", "2.1.1.4", 4950, 7450);
                 Assert.Equal(new[] { "NextPage" }, raised);
                 Assert.Equal(8f, ZCanvasProperties.getPen("pen-paper").PenWidth);
+            }
+        }
+
+        [Fact]
+        public void PenOnSharedWhiteboardPaperDrawsOnTheConvertedPageAndPosition()
+        {
+            string ppg = Path.Combine(Path.GetTempPath(), "com-" + Guid.NewGuid().ToString("N") + ".ppg");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample", "Sample.ppg"), ppg);
+            using (ZipArchive zip = System.IO.Compression.ZipFile.Open(ppg, ZipArchiveMode.Update))
+            using (StreamWriter w = new StreamWriter(zip.CreateEntry("paperinfo.xml").Open()))
+            {
+                w.Write("<paperinfo><page x='400' y='400' width='4480' height='6336' zoom='0.8'/><toolbar/></paperinfo>");
+            }
+            using (App app = App.Start())
+            {
+                app.Core.AppSelected(ppg, new IntPtr(7));
+                Pen(app, "Down", "1.1.9.1", 1200, 1200);
+                app.Core.PenMove("pen-paper", "1.1.9.1", 1600, 1200);
+                Pen(app, "Up", "1.1.9.1", 1600, 1200);
+                ZCanvas page = app.Ui(() => app.Form.Controls.OfType<CanvasView>().First().CanvasList.Find("1.1.1.1"));
+                StrokeShape stroke = (StrokeShape)app.Ui(() => page.Shapes.Single());
+                Assert.Equal(app.Ui(() => page.PenToImagePoint(1000, 1000)), stroke.Points[0]);
             }
         }
 
