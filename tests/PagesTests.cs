@@ -243,6 +243,7 @@ namespace OpenSTAGEAppPrese.Tests
                 Assert.Equal(new[] { true, true }, dust());
                 Dust(app, "ページクリア");
                 app.AnswerMessageBox(DialogResult.OK);
+                App.Wait(() => !app.Ui(() => view.CanvasList[1].isExistShapes()), "page cleared");
                 Assert.Equal(new[] { false, false }, dust());
                 app.Ui(() => view.CanvasList[2].AddShape(new LineShape("P1", Color.Red, 3, PointF.Empty)));
                 Dust(app, "すべてクリア");
