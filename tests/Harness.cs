@@ -139,6 +139,15 @@ namespace OpenSTAGEAppPrese.Tests
                 (buttons.FirstOrDefault(b => b != null && b.Text == answer.ToString()) ?? buttons.First(b => b != null && b.DialogResult == answer)).PerformClick();
                 return text;
             });
+            WaitHandled(box);
+        }
+
+        /// <summary>
+        /// Waits until the toolbox handler that showed the answered dialog has finished, or shows another dialog.
+        /// </summary>
+        private void WaitHandled(Form answered)
+        {
+            Wait(() => Exited || Ui(() => !ToolBox.IsShowDialog || OpenForms().Any(f => f != answered && f.Modal)), "dialog handled");
         }
 
         /// <summary>
@@ -162,6 +171,7 @@ namespace OpenSTAGEAppPrese.Tests
                 name.Text = path;
                 all.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save" || b.Text == "&Open" || b.Text == "&Save").PerformClick();
             });
+            WaitHandled(dialog);
         }
 
         private static List<Form> OpenForms()

@@ -251,8 +251,7 @@ namespace OpenSTAGEAppPrese.Tests
                 Assert.True(app.Ui(() => view.CanvasList[2].isExistShapes()));
                 Dust(app, "すべてクリア");
                 app.AnswerMessageBox(DialogResult.OK);
-                app.Idle();
-                Assert.False(app.Ui(() => view.CanvasList.Any(c => c.isExistShapes())));
+                App.Wait(() => !app.Ui(() => view.CanvasList.Any(c => c.isExistShapes())), "all cleared");
 
                 for (int i = 1; i <= 21; i++) app.Click("新規");
                 app.Idle();
@@ -267,7 +266,7 @@ namespace OpenSTAGEAppPrese.Tests
                 {
                     Dust(app, "ページ削除");
                     app.AnswerMessageBox(DialogResult.OK);
-                    if (i == 0) Assert.Equal("9999.0.0.19", Shown(app));
+                    if (i == 0) App.Wait(() => Shown(app) == "9999.0.0.19", "page deleted");
                 }
                 Assert.False(File.Exists(png));
                 App.Wait(() => app.Ui(() => view.CanvasList.Count == 0 && !app.Form.Visible), "all pages deleted, window hidden");
