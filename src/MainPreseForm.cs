@@ -1536,6 +1536,7 @@ namespace iwb.OpenSTAGEAppPrese
                 // App用制御ファイルの操作は無効
 
                 toolBox.setDisabledtAppSetting();
+                // 読めなかった場合は既定値で続ける（この後の処理が _adapterInfo を参照するため）
                 _adapterInfo = _adapterInfo ?? new AdapterInfo_prese(Point.Empty, null);
             }
         }

@@ -6,17 +6,29 @@ using System.Windows.Forms;
 
 namespace iwb.MouseControl
 {
+    /// <summary>ペンが紙に触れた時</summary>
     public delegate void PenDownEventHandler(string penSerial, string page, int x, int y);
+    /// <summary>ペンが紙の上を動いた時</summary>
     public delegate void PenMoveEventHandler(string penSerial, string page, int x, int y);
+    /// <summary>ペンが紙から離れた時</summary>
     public delegate void PenUpEventHandler(string penSerial, string page, int x, int y);
+    /// <summary>ペンが紙の上に浮いている時</summary>
     public delegate void HoverEventHandler(string penSerial, string page, int x, int y);
+    /// <summary>アプリケーションの終了依頼</summary>
     public delegate void AppClosedEventHandler();
+    /// <summary>アプリケーションの非表示依頼（結果を返します）</summary>
     public delegate int AppNotSelectedEventHandler();
+    /// <summary>保存依頼（結果を返します）</summary>
     public delegate int AppSavedEventHandler();
+    /// <summary>アプリケーションの選択（開くファイルとペンコアのハンドル）</summary>
     public delegate void AppSelectedEventHandler(string openFilePath, IntPtr coreHandle);
+    /// <summary>アイコン化依頼</summary>
     public delegate void IconifiedEventHandler();
+    /// <summary>マウスエミュレーションするかの問い合わせ（結果を返します）</summary>
     public delegate int IsMouseEmulationEventHandler(string penSerial, string page, int x, int y);
+    /// <summary>最小化依頼</summary>
     public delegate void MinimizedEventHandler();
+    /// <summary>表示依頼</summary>
     public delegate void AppShownEventHandler();
 
     /// <summary>

@@ -22,19 +22,31 @@ namespace iwb.OpenSTAGEAppPreseControl
         /// </summary>
         private readonly Point _toolBoxStart;
 
+        /// <summary>基準の拡大率</summary>
         public float Basezoom = 1f;
+        /// <summary>ペン座標のオフセットX</summary>
         public float OffsetX = 0f;
+        /// <summary>ペン座標のオフセットY</summary>
         public float OffsetY = 0f;
+        /// <summary>画質</summary>
         public int Quality = 90;
+        /// <summary>図形の最小サイズ</summary>
         public int Minsize = 5;
+        /// <summary>制御点矩形の大きさ</summary>
         public int Handlesize = 8;
+        /// <summary>最後に使ったフォルダ</summary>
         public string OpenDirectory = "";
+        /// <summary>ツールボックス（縦型）の位置</summary>
         public Point FormVLocation;
+        /// <summary>ツールボックス（横型）の位置</summary>
         public Point FormHLocation;
+        /// <summary>ツールボックスの表示形態</summary>
         public FormType.ControlType BtnFtypeChange = FormType.ControlType.Vertical;
+        /// <summary>縦横切替えボタンを表示するか</summary>
         public bool BtnFtypeVisible = true;
         /// <summary>メイン画面の形態（1 はサイズ変更できるウィンドウ）</summary>
         public int Mainformtype = 0;
+        /// <summary>メイン画面の位置とサイズ</summary>
         public Rectangle Mainformbounds = new Rectangle(0, 0, 1024, 768);
         /// <summary>書画カメラの画像フォルダ（個人用フォルダからの相対パス）</summary>
         public string Watcherpath = "";
@@ -42,8 +54,11 @@ namespace iwb.OpenSTAGEAppPreseControl
         public int OpenInterval = 3;
         /// <summary>ホバーカーソルを隠すまでの秒数</summary>
         public float HoverInterval = 2f;
+        /// <summary>投影中のページに描くシートのページアドレス</summary>
         public List<string> TracingSheet = new List<string>();
+        /// <summary>書画カメラシートのページアドレス</summary>
         public List<string> DocCameraSheet = new List<string>();
+        /// <summary>投影シート（画面座標で描く）のページアドレス</summary>
         public List<string> ProjectorSheet = new List<string>();
 
         /// <summary>
