@@ -36,49 +36,47 @@ namespace iwb.OpenSTAGEAppPreseControl
         public CanvasView CanvasView;
     }
 
-    /// <summary>ペン</summary>
-    public class ZCanvasStatePen : ZCanvasStatePrese
+    /// <summary>
+    /// ペンの動きをたどる線（ペン、マーカー）のステートの基底クラス。
+    /// </summary>
+    public abstract class ZCanvasStateStroke : ZCanvasStatePrese
     {
-        /// <summary>ペンの色と太さで線を描き始めます。</summary>
+        /// <summary>ペンの設定から、このステートで描く線を作ります。</summary>
+        protected abstract StrokeShape createStroke(string penSerial, PenProperties pen);
+
+        /// <summary>最初の点を加えた線をページに追加します。</summary>
         public override Shape Begin(ZCanvas canvas, string penSerial, PointF p)
         {
-            PenProperties pen = ZCanvasProperties.getPen(penSerial);
-            return ZCanvasStateStroke.Begin(canvas, new StrokeShape(penSerial, pen.PenColor, pen.PenWidth, false), p);
+            StrokeShape stroke = createStroke(penSerial, ZCanvasProperties.getPen(penSerial));
+            stroke.AddPoint(p);
+            canvas.AddShape(stroke);
+            return stroke;
         }
 
         /// <summary>線に点を加えます。</summary>
         public override void Continue(Shape shape, PointF from, PointF to)
         {
             ((StrokeShape)shape).AddPoint(to);
+        }
+    }
+
+    /// <summary>ペン</summary>
+    public class ZCanvasStatePen : ZCanvasStateStroke
+    {
+        /// <summary>ペンの色と太さの線です。</summary>
+        protected override StrokeShape createStroke(string penSerial, PenProperties pen)
+        {
+            return new StrokeShape(penSerial, pen.PenColor, pen.PenWidth, false);
         }
     }
 
     /// <summary>マーカー</summary>
-    public class ZCanvasStateMarker : ZCanvasStatePrese
+    public class ZCanvasStateMarker : ZCanvasStateStroke
     {
-        /// <summary>マーカーの色と太さで線を描き始めます。</summary>
-        public override Shape Begin(ZCanvas canvas, string penSerial, PointF p)
+        /// <summary>マーカーの色と太さの線です。</summary>
+        protected override StrokeShape createStroke(string penSerial, PenProperties pen)
         {
-            PenProperties pen = ZCanvasProperties.getPen(penSerial);
-            return ZCanvasStateStroke.Begin(canvas, new StrokeShape(penSerial, pen.MarkerColor, pen.MarkerWidth, true), p);
-        }
-
-        /// <summary>線に点を加えます。</summary>
-        public override void Continue(Shape shape, PointF from, PointF to)
-        {
-            ((StrokeShape)shape).AddPoint(to);
-        }
-    }
-
-    /// <summary>線の描き始めの共通処理。</summary>
-    internal static class ZCanvasStateStroke
-    {
-        /// <summary>最初の点を加えてページに追加します。</summary>
-        internal static Shape Begin(ZCanvas canvas, StrokeShape stroke, PointF p)
-        {
-            stroke.AddPoint(p);
-            canvas.AddShape(stroke);
-            return stroke;
+            return new StrokeShape(penSerial, pen.MarkerColor, pen.MarkerWidth, true);
         }
     }
 
