@@ -194,7 +194,8 @@ namespace iwb.OpenSTAGEAppPrese
             // fileSystemWatcher1
             // 
             this.fileSystemWatcher1.EnableRaisingEvents = true;
-            this.fileSystemWatcher1.Filter = "*.jpg";
+            // Mono はフィルタの大文字小文字を区別するため、すべてのファイルを受けて fileSystemWatcher1_Created で絞る
+            this.fileSystemWatcher1.Filter = "*";
             this.fileSystemWatcher1.SynchronizingObject = this;
             this.fileSystemWatcher1.Created += new System.IO.FileSystemEventHandler(this.fileSystemWatcher1_Created);
             // 
@@ -3663,7 +3664,11 @@ namespace iwb.OpenSTAGEAppPrese
         /// <param name="e"></param>
         private void fileSystemWatcher1_Created(object sender, System.IO.FileSystemEventArgs e)
         {
-            createDocCameraImage(e.FullPath);
+            // 拡張子が .jpg（大文字小文字を問わない）のファイルだけを取り込む
+            if (Regex.IsMatch(e.FullPath, @"(\.JPG)$", RegexOptions.IgnoreCase))
+            {
+                createDocCameraImage(e.FullPath);
+            }
         }
 
         /// <summary>

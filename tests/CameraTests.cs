@@ -78,15 +78,17 @@ namespace OpenSTAGEAppPrese.Tests
         {
             using (App app = StartWatching())
             {
-                Jpeg(Path.Combine(_watchDir, "scan1.jpg"), Color.Red);
+                File.WriteAllText(Path.Combine(_watchDir, "notes.txt"), "");
+                Jpeg(Path.Combine(_watchDir, "SCAN1.JPG"), Color.Red);
                 App.Wait(() => app.Ui(() => View(app).CanvasList.Contains("9998.0.0.1")), "camera page");
-                App.Wait(() => !File.Exists(Path.Combine(_watchDir, "scan1.jpg")), "jpeg moved");
+                App.Wait(() => !File.Exists(Path.Combine(_watchDir, "SCAN1.JPG")), "jpeg moved");
+                Assert.True(File.Exists(Path.Combine(_watchDir, "notes.txt")));
 
                 Assert.Equal("9998.0.0.1", app.Ui(() => View(app).GetSelectedCanvas().PageName));
                 Assert.EndsWith(" - ScanImage", app.Ui(() => app.Form.Text));
                 Assert.True(app.Ui(() => app.Form.Visible));
                 Assert.True(ZCanvasProperties.docCameraPages["9998.0.0.1"]);
-                Assert.Single(Directory.GetFiles(Path.Combine(_watchDir, "Backup"), "scan1_*.jpg"));
+                Assert.Single(Directory.GetFiles(Path.Combine(_watchDir, "Backup"), "SCAN1_*.JPG"));
                 Assert.Empty(Directory.GetFiles(Path.Combine(_watchDir, "Output")));
                 Assert.True(PageColor(app, "9998.0.0.1").R > 200);
             }

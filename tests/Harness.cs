@@ -224,12 +224,14 @@ namespace OpenSTAGEAppPrese.Tests
             {
                 try
                 {
-                    // a program ended without its Close button still stops its pen listener
+                    // ends the program as its window's close does, without the save question; its pen listener is
+                    // released when the message loop ends (Mono's Application.Exit ends only the first program's loop)
                     PenListener listener = (PenListener)typeof(MainPreseForm).GetField("_penListener", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form);
                     Form.BeginInvoke(new Action(() =>
                     {
                         if (listener != null) listener.PenListenerStop();
-                        Application.Exit();
+                        ZCanvasProperties.IsUpdate = false;
+                        Form.Close();
                     }));
                 }
                 catch (Exception)

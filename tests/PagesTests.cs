@@ -11,9 +11,7 @@ using Xunit;
 
 namespace OpenSTAGEAppPrese.Tests
 {
-    /// <summary>Page jobs through the form's handlers, on a .ppg made here: three 800x600 pages
-    /// (red, green, blue), a black line (pen P1) and a yellow rectangle (pen P2) on the second.</summary>
-    /// <summary>The test .ppg: three 800x600 pages (red, green, blue), a line (pen P1) and a rectangle (pen P2) on the second.</summary>
+    /// <summary>The test .ppg: three 800x600 pages (red, green, blue), a black line (pen P1) and a yellow rectangle (pen P2) on the second.</summary>
     internal static class TestPpg
     {
         public static readonly string[] Pages = { "1.1.1.2", "1.1.1.10", "1.1.2.1" };
@@ -69,7 +67,9 @@ namespace OpenSTAGEAppPrese.Tests
                 if (app.ToolBox.SubMenuCtr == app.ToolBox.toolBoxDust) App.FindButton(app.ToolBox, "ゴミ箱").PerformClick();
                 App.FindButton(app.ToolBox, "ゴミ箱").PerformClick();
             });
-            app.Post(() => App.FindButton(app.ToolBox.toolBoxDust, text).PerformClick());
+            Button item = app.Ui(() => App.FindButton(app.ToolBox.toolBoxDust, text));
+            Assert.True(app.Ui(() => item.Visible && item.Enabled && item.Parent.ClientRectangle.Contains(item.Bounds)), text + " clickable");
+            app.Post(() => item.PerformClick());
         }
 
         // colour at a point given as fractions of the size, channels rounded to 0/255
@@ -91,13 +91,17 @@ namespace OpenSTAGEAppPrese.Tests
             using (App app = App.Start(prepare: home =>
             {
                 string dir = Directory.CreateDirectory(Path.Combine(home, "OpenSTAGE", "Adapter2")).FullName;
-                File.WriteAllText(Path.Combine(dir, "AppSettings_Prese.xml"), File.ReadAllText("AppSettings_Prese.xml").Replace("<Mainformtype>0<", "<Mainformtype>1<"));
+                File.WriteAllText(Path.Combine(dir, "AppSettings_Prese.xml"), File.ReadAllText("AppSettings_Prese.xml").Replace("<Mainformtype>0<", "<Mainformtype>1<").Replace("<Basezoom>1<", "<Basezoom>0.5<"));
             }))
             {
                 Open(app, ppg);
                 CanvasView view = View(app);
                 Assert.Equal(TestPpg.Pages, app.Ui(() => view.CanvasList.Select(c => c.PageName).ToArray()));   // address order
                 Assert.Equal("1.1.1.2", Shown(app));
+                Rectangle shown = app.Ui(() => view.GetSelectedCanvas().Bounds);
+                Size panel = app.Ui(() => view.CanvasPanel.ClientSize);   // Basezoom 0.5: half the fitted size, centred
+                Assert.InRange(shown.Width / 800f / Math.Min(panel.Width / 800f, panel.Height / 600f), 0.45f, 0.55f);
+                Assert.InRange(panel.Width - shown.Width - shown.X * 2, 0, 1);
                 Assert.False(app.Ui(() => app.ToolBox.PrevPageButton.BtnEnabled));
                 app.Click("次へ"); app.Click("次へ"); app.Idle();
                 Assert.Equal("1.1.2.1", Shown(app));
@@ -121,7 +125,7 @@ namespace OpenSTAGEAppPrese.Tests
 
                 app.Ui(() => app.Form.Size = new Size(500, 700));   // Mainformtype 1: every page re-fits
                 app.Idle();
-                Assert.All(app.Ui(() => view.CanvasList.Select(c => c.Width).ToList()), w => Assert.InRange(w, 400, 500));
+                Assert.All(app.Ui(() => view.CanvasList.Select(c => c.Width).ToList()), w => Assert.InRange(w, 200, 250));
 
                 string text = Path.ChangeExtension(ppg, ".txt.ppg");
                 File.WriteAllText(text, "not a zip");
@@ -135,8 +139,11 @@ namespace OpenSTAGEAppPrese.Tests
         [Fact]
         public void PasteBackupSaveQuestionsSaveAndReopen()
         {
-            string ppg = TestPpg.Make(), dir = Path.GetDirectoryName(ppg), png = Path.Combine(dir, "img.png");
-            using (Bitmap b = new Bitmap(100, 50)) { b.Save(png); }
+            string ppg = TestPpg.Make(), dir = Path.GetDirectoryName(ppg), png = Path.Combine(dir, "img.bmp");
+            using (Bitmap b = new Bitmap(100, 50)) { b.Save(png, System.Drawing.Imaging.ImageFormat.Bmp); }
+            byte[] bmp = File.ReadAllBytes(png);
+            Array.Clear(bmp, 38, 8);   // no stored resolution
+            File.WriteAllBytes(png, bmp);
             using (App app = App.Start())
             {
                 CanvasView view = View(app);
@@ -174,11 +181,11 @@ namespace OpenSTAGEAppPrese.Tests
                 Assert.True(File.Exists(saved2));
 
                 paste();
-                app.Click("閉じる");
+                app.Post(() => app.ToolBox.Close());   // the title bar's x
                 app.AnswerMessageBox(DialogResult.Cancel);
-                app.Idle();
-                Assert.False(app.Exited);
-                app.Click("閉じる");
+                app.Click("次へ");
+                App.Wait(() => Shown(app) == TestPpg.Pages[1], "next page after a cancelled close");
+                app.Post(() => app.ToolBox.Close());
                 app.AnswerMessageBox(DialogResult.No);
                 App.Wait(() => app.Exited, "program end");
             }
@@ -192,8 +199,9 @@ namespace OpenSTAGEAppPrese.Tests
             {
                 Open(app, ppg);
                 app.Click("次へ");
-                foreach (string file in new[] { "one.png", "one.bmp", "all.jpg" })
+                foreach (string file in new[] { "one.png", "one.bmp", "all.jpg", "low.jpg" })
                 {
+                    CommonProperties.quality = file == "low.jpg" ? 30 : 90;
                     app.Click(file == "all.jpg" ? "全画像保存" : "画像保存");
                     app.AnswerFileDialog(Path.Combine(dir, file));
                     App.Wait(() => Directory.GetFiles(dir, file.Replace(".", "*.")).Length == (file == "all.jpg" ? 3 : 1), file);
@@ -201,6 +209,7 @@ namespace OpenSTAGEAppPrese.Tests
                 }
                 Assert.True(IsPage2(Path.Combine(dir, "one.png")) && IsPage2(Path.Combine(dir, "one.bmp")));
                 Assert.True(IsPage2(Directory.GetFiles(dir, "all_*_002.jpg").Single()));
+                Assert.True(new FileInfo(dir + "/low.jpg").Length < new FileInfo(Directory.GetFiles(dir, "all_*_002.jpg").Single()).Length);
 
                 string[] before = Directory.Exists(pdfDir) ? Directory.GetFiles(pdfDir) : new string[0];
                 app.Click("印刷");

@@ -179,7 +179,7 @@ namespace OpenSTAGEAppPrese.Tests
         }
 
         [Fact]
-        public void PageButtonsDustBoxPenListAndDiagramPaste()
+        public void PageButtonsAndDiagramPaste()
         {
             using (App app = App.Start())
             {
@@ -188,27 +188,6 @@ namespace OpenSTAGEAppPrese.Tests
                 App.Wait(() => app.Ui(() => app.ToolBox.Canvas != null && !app.ToolBox.IsShowDialog), "page shown");
                 Assert.True(app.Ui(() => !Btn(app, "前へ").Enabled && Btn(app, "次へ").Enabled && Btn(app, "ゴミ箱").Enabled));
                 ZCanvas page = app.Ui(() => app.ToolBox.Canvas);
-                StrokeShape stroke = new StrokeShape("P1", Color.Red, 3, false);
-                stroke.AddPoint(new PointF(10, 10));
-                stroke.AddPoint(new PointF(50, 50));
-                app.Ui(() => page.AddShape(stroke));
-
-                app.Click("ゴミ箱");
-                app.Idle();
-                Assert.True(app.Ui(() => app.ToolBox.isOpened && app.ToolBox.SubMenuCtr == app.ToolBox.toolBoxDust));
-                Assert.True(app.Ui(() => app.ToolBox.toolBoxDust.btnClearPageEnabled && app.ToolBox.toolBoxDust.btnClearAllEnabled));
-                app.Post(() => App.FindButton(app.ToolBox.toolBoxDust, "ページクリア").PerformClick());
-                Assert.Equal("このページの描画を消去しますか？", app.AnswerMessageBox(DialogResult.Cancel));
-                Assert.False(app.Ui(() => app.ToolBox.isOpened));
-
-                app.Click("ペン一覧");
-                app.Idle();
-                CheckBox pen = app.Ui(() => app.ToolBox.SubMenuCtr.Controls[0].Controls.OfType<CheckBox>().Single());
-                Assert.True(app.Ui(() => pen.Text == "P1" && pen.Checked && stroke.Visible));
-                app.Ui(() => { pen.Checked = false; });
-                Assert.Empty(app.Ui(() => app.ToolBox.getToolBoxPenListSelected()));
-                Assert.False(stroke.Visible);
-
                 string icon = Path.Combine(Path.GetTempPath(), "tb-icon.png");
                 using (Bitmap b = new Bitmap(8, 8)) b.Save(icon);
                 app.ToolBox.d_Actions_ActionDiagramEvent(icon, EventArgs.Empty);

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace iwb.MouseControl
@@ -61,6 +62,9 @@ namespace iwb.MouseControl
         /// <summary>イベントを通知するUIスレッドのコントロールです。</summary>
         private readonly Control _uiControl = new Control();
 
+        /// <summary>UIスレッド（作成したスレッド）です。</summary>
+        private readonly Thread _uiThread = Thread.CurrentThread;
+
         private readonly IpcServerChannel _channel;
         private readonly PenListenerRemote _remote;
 
@@ -85,10 +89,25 @@ namespace iwb.MouseControl
         }
 
         /// <summary>
-        /// 受信を終了します。
+        /// 受信を終了します。受信中の呼び出し（ペンコアの終了依頼）に応答を返し、終了が取り消された後も受信を続けるため、
+        /// 実際の終了はUIスレッドのメッセージループが終わる時（アプリケーションの終了時）に行います。
         /// </summary>
         public void PenListenerStop()
         {
+            Application.ThreadExit -= uiThreadExit;
+            Application.ThreadExit += uiThreadExit;
+        }
+
+        /// <summary>
+        /// UIスレッドの終了時に、ペンコアが呼び出すオブジェクトとチャンネルを解放します。
+        /// </summary>
+        private void uiThreadExit(object sender, EventArgs e)
+        {
+            if (Thread.CurrentThread != _uiThread)
+            {
+                return;
+            }
+            Application.ThreadExit -= uiThreadExit;
             if (ChannelServices.GetChannel(_channel.ChannelName) == _channel)
             {
                 RemotingServices.Disconnect(_remote);

@@ -124,6 +124,15 @@ namespace iwb.OpenSTAGEAppPreseControl
             }
         }
 
+        /// <summary>表示ページに選択できる図形が見つからなかったことを知らせます（shapeBtnUnSelect を発生させます）。</summary>
+        public void OnShapeBtnUnSelect()
+        {
+            if (shapeBtnUnSelect != null)
+            {
+                shapeBtnUnSelect();
+            }
+        }
+
         /// <summary>次のページを表示します。</summary>
         public void NextPage()
         {
@@ -237,7 +246,8 @@ namespace iwb.OpenSTAGEAppPreseControl
         }
 
         /// <summary>
-        /// 画像が表示領域に収まる拡大率を返します。表示領域が 0x0 ならこのビューの大きさに収めます。
+        /// 画像が表示領域に収まる拡大率に基準の拡大率（ZCanvasProperties.BaseZoom）を掛けて返します。
+        /// 表示領域が 0x0 ならこのビューの大きさに収めます。
         /// </summary>
         public float getImageZoom(Size imageSize, Size clientSize)
         {
@@ -245,7 +255,7 @@ namespace iwb.OpenSTAGEAppPreseControl
             {
                 clientSize = ClientSize;
             }
-            return Math.Min((float)clientSize.Width / imageSize.Width, (float)clientSize.Height / imageSize.Height);
+            return Math.Min((float)clientSize.Width / imageSize.Width, (float)clientSize.Height / imageSize.Height) * ZCanvasProperties.BaseZoom;
         }
 
         /// <summary>

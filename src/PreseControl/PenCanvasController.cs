@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using iwb.OpenSTAGE.Common;
 
 namespace iwb.OpenSTAGEAppPreseControl
 {
@@ -80,8 +81,18 @@ namespace iwb.OpenSTAGEAppPreseControl
                 return;
             }
             PenMove(x, y);
+            if (_state is ZCanvasStateSelect)
+            {
+                // 制御点を消します
+                _canvas.SelectedShape = null;
+            }
+            if (_state is ZCanvasStateTwoPoint && _shape.Bounds.Width < CommonProperties.minsize && _shape.Bounds.Height < CommonProperties.minsize)
+            {
+                // 幅も高さも最小サイズに満たない図形（直線・矢印・矩形・円・三角形）は残しません
+                _canvas.Shapes.Remove(_shape);
+            }
             // 選択で動かさなかった場合は変更なし
-            if (!(_state is ZCanvasStateSelect) || _lastPoint != _downPoint)
+            else if (!(_state is ZCanvasStateSelect) || _lastPoint != _downPoint)
             {
                 _canvas.ShapeChanged();
             }

@@ -386,6 +386,17 @@ namespace iwb.OpenSTAGEAppPreseControl
             raise(btnNewPageEnabled);
         }
 
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            // ×で閉じる時も閉じるボタンと同じく CloseClick で確かめます（終了する時はメイン画面のハンドラが破棄します）
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                BeginInvoke(new Action(() => raise(CloseClick, new FormClosingEventArgs(CloseReason.UserClosing, false))));
+            }
+            base.OnFormClosing(e);
+        }
+
         protected override void OnMove(EventArgs e)
         {
             base.OnMove(e);
@@ -636,6 +647,7 @@ namespace iwb.OpenSTAGEAppPreseControl
             Button button = new Button();
             button.Text = text;
             button.Size = new Size(94, 32);
+            button.Margin = new Padding(1);
             button.Click += (s, e) => _owner.m_Actions_ActionToolBoxEvent(name, EventArgs.Empty);
             _panel.Controls.Add(button);
             return button;

@@ -5,6 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
+using iwb.OpenSTAGE.Common;
 
 namespace iwb.OpenSTAGEAppPreseControl
 {
@@ -32,6 +33,9 @@ namespace iwb.OpenSTAGEAppPreseControl
 
         /// <summary>ページに描かれた図形です。</summary>
         public List<Shape> Shapes = new List<Shape>();
+
+        /// <summary>選択で掴んでいる図形です（その制御点を表示します。無ければ null）。</summary>
+        public Shape SelectedShape;
 
         /// <summary>このページを持つ一覧です（PPGSaveEvent の発生元）。</summary>
         internal CanvasList Owner;
@@ -231,7 +235,19 @@ namespace iwb.OpenSTAGEAppPreseControl
                 // Mono の GDI+ はパスの「\」を区切りとして扱わないため、.NET のファイル操作で開いて書き込む
                 using (FileStream fs = File.Create(path))
                 {
-                    page.Save(fs, ext == ".jpg" || ext == ".jpeg" ? ImageFormat.Jpeg : ext == ".bmp" ? ImageFormat.Bmp : ImageFormat.Png);
+                    if (ext == ".jpg" || ext == ".jpeg")
+                    {
+                        // JPEG は設定の画質（CommonProperties.quality）で保存します
+                        using (EncoderParameters quality = new EncoderParameters(1))
+                        {
+                            quality.Param[0] = new EncoderParameter(Encoder.Quality, (long)CommonProperties.quality);
+                            page.Save(fs, Array.Find(ImageCodecInfo.GetImageEncoders(), c => c.FormatID == ImageFormat.Jpeg.Guid), quality);
+                        }
+                    }
+                    else
+                    {
+                        page.Save(fs, ext == ".bmp" ? ImageFormat.Bmp : ImageFormat.Png);
+                    }
                 }
             }
         }
@@ -354,6 +370,18 @@ namespace iwb.OpenSTAGEAppPreseControl
         protected override void OnPaint(PaintEventArgs e)
         {
             render(e.Graphics, BackgroundBitmap, new RectangleF(0, 0, Width, Height));
+            if (SelectedShape != null)
+            {
+                // 選択中の図形の制御点（囲む矩形の四隅）を handlesize 画素の四角で描きます
+                RectangleF r = SelectedShape.Bounds;
+                float scale = (float)Width / BaseImgSize.Width, size = CommonProperties.handlesize;
+                foreach (PointF corner in new[] { r.Location, new PointF(r.Right, r.Top), new PointF(r.Left, r.Bottom), new PointF(r.Right, r.Bottom) })
+                {
+                    RectangleF handle = new RectangleF(corner.X * scale - size / 2, corner.Y * scale - size / 2, size, size);
+                    e.Graphics.FillRectangle(Brushes.White, handle);
+                    e.Graphics.DrawRectangle(Pens.Black, handle.X, handle.Y, handle.Width, handle.Height);
+                }
+            }
         }
 
         /// <summary>背景を dest に描き、その上に表示中の図形を同じ倍率で描きます。</summary>
@@ -381,7 +409,9 @@ namespace iwb.OpenSTAGEAppPreseControl
             using (Bitmap loaded = new Bitmap(ms))
             {
                 Bitmap copy = new Bitmap(loaded);
-                copy.SetResolution(loaded.HorizontalResolution, loaded.VerticalResolution);
+                // 解像度を持たない画像（libgdiplus では 0 dpi）は画面と同じ 96 dpi とします
+                bool hasResolution = loaded.HorizontalResolution > 0 && loaded.VerticalResolution > 0;
+                copy.SetResolution(hasResolution ? loaded.HorizontalResolution : 96, hasResolution ? loaded.VerticalResolution : 96);
                 return copy;
             }
         }

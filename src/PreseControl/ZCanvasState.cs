@@ -137,10 +137,15 @@ namespace iwb.OpenSTAGEAppPreseControl
     /// <summary>選択</summary>
     public class ZCanvasStateSelect : ZCanvasStatePrese
     {
-        /// <summary>ペンの下の図形を選びます。</summary>
+        /// <summary>ペンの下の図形を選び、制御点を表示します。図形が無ければキャンバスビューに知らせます。</summary>
         public override Shape Begin(ZCanvas canvas, string penSerial, PointF p)
         {
-            return canvas.FindShape(p);
+            canvas.SelectedShape = canvas.FindShape(p);
+            if (canvas.SelectedShape == null && CanvasView != null)
+            {
+                CanvasView.OnShapeBtnUnSelect();
+            }
+            return canvas.SelectedShape;
         }
 
         /// <summary>選んだ図形をペンの移動分だけ動かします。</summary>
