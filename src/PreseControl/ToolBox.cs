@@ -48,7 +48,7 @@ namespace iwb.OpenSTAGEAppPreseControl
         public event EventHandler DeletePageClick;
         /// <summary>図面ボタンで発生します。</summary>
         public event EventHandler DiagramClick;
-        /// <summary>閉じるボタンで発生します（FormClosingEventArgs を渡します）。</summary>
+        /// <summary>閉じるボタンとタイトルバーの×で発生します（FormClosingEventArgs を渡します）。</summary>
         public event EventHandler CloseClick;
         /// <summary>ペン一覧を開いた時とチェックを変えた時に発生します。</summary>
         public event EventHandler PenListClick;
