@@ -439,7 +439,7 @@ namespace iwb.OpenSTAGEAppPrese
                 m_Actions.CheckComEventUserArea(null, areaName, "AFTER");
 
             }
-            else if (!_adapterInfo.DocCameraSheet.Contains(page))
+            else if (!_adapterInfo.DocCameraSheet.Contains(workPage))
             {
                 //Prese
                 m_Actions.CheckPreseEventUserAreaAfter(AppConfig.ActiveOperateSettingFile, page, x, y);
@@ -644,6 +644,12 @@ namespace iwb.OpenSTAGEAppPrese
              *   それを解消するために、ペンダウンで処理クラスの生成を行うようにしました。
              */
 
+            // ステート未設定のペンダウンでは処理クラスが無い
+            if (!penCanvasControllers.ContainsKey(penSerial))
+            {
+                return;
+            }
+
             if (penCanvasControllers[penSerial].Mode == PenCanvasController.MODE.AppPenMode)
             {
                 var visible = (bool)Invoke(new IsClientContainStateDelegate(IsClientContainState), new Point(x, y), toolBox);
@@ -683,7 +689,7 @@ namespace iwb.OpenSTAGEAppPrese
             // プロジェクタモードのペン操作であれば、プレゼンモードへ戻す。
             if (this.Visible == true && this.WindowState != FormWindowState.Minimized)
             {
-                if (penCanvasControllers[penSerial].Mode == PenCanvasController.MODE.AppPenMode && _isIconified == false)
+                if (penCanvasControllers.ContainsKey(penSerial) && penCanvasControllers[penSerial].Mode == PenCanvasController.MODE.AppPenMode && _isIconified == false)
                 {
                     toolBox.Invoke(new MethodInvoker(delegate { toolBox.Visible = true; }));
                 }
@@ -691,7 +697,10 @@ namespace iwb.OpenSTAGEAppPrese
                 reportflg = true;
             }
 
-            penCanvasControllers[penSerial].PenUp(x, y);
+            if (penCanvasControllers.ContainsKey(penSerial))
+            {
+                penCanvasControllers[penSerial].PenUp(x, y);
+            }
 
             m_Actions.CheckEventUserAreaAfter(AppConfig.ActiveOperateSettingFile, page, x, y);
         }
@@ -1651,8 +1660,9 @@ namespace iwb.OpenSTAGEAppPrese
                     fileSystemWatcher1.Path = watcherDir;
                     fileSystemWatcher1.EnableRaisingEvents = true;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    MessageProperties.writeLog(MessageProperties.LOG_NAME_PRESE, "abioWatchingFunction : " + ex.Message);
                 }
                 finally
                 {
@@ -2203,7 +2213,10 @@ namespace iwb.OpenSTAGEAppPrese
 
                 // キャンバスビューに登録
                 if (zCanvas == null)
+                {
+                    _penListener.isPenReceive = true;
                     return;
+                }
 
                 ZCanvasProperties.IsUpdate = true;
                 canvasView.CanvasList.Add(zCanvas);
@@ -2254,7 +2267,10 @@ namespace iwb.OpenSTAGEAppPrese
 
             // キャンバスビューに登録
             if (zCanvas == null)
+            {
+                _penListener.isPenReceive = true;
                 return;
+            }
 
             ZCanvasProperties.IsUpdate = true;
 
@@ -2739,7 +2755,7 @@ namespace iwb.OpenSTAGEAppPrese
                 currentPage = e.PageSettings.PrinterSettings.FromPage;
             }
             //ページ印刷開始
-            canvasView.CanvasList[currentPage - 1].DrawPageImage(e.Graphics, e.PageBounds, currentPage == canvasView.SelectedCanvasIndex);
+            canvasView.CanvasList[currentPage - 1].DrawPageImage(e.Graphics, e.PageBounds, currentPage - 1 == canvasView.SelectedCanvasIndex);
 
             //印刷ジョブを終了
             if (currentPage >= canvasView.CanvasList.Count
@@ -3292,8 +3308,11 @@ namespace iwb.OpenSTAGEAppPrese
                 }
 
 
-                // タイトル名変更
-                Text = MessageProperties.GetMessage(MessageProperties.MSG_KEYSUB_OPENSTAGE) + " - " + FormToolTip.GetTopMessage(FormToolTip_prese.TT_PRESE_KEY_MAINWINTITLE) + " - " + System.IO.Path.GetFileName(savaFilePath);
+                // タイトル名変更（自動バックアップの保存では変えない）
+                if (!Path.GetFileName(savaFilePath).Equals(PPGBackUpName))
+                {
+                    Text = MessageProperties.GetMessage(MessageProperties.MSG_KEYSUB_OPENSTAGE) + " - " + FormToolTip.GetTopMessage(FormToolTip_prese.TT_PRESE_KEY_MAINWINTITLE) + " - " + System.IO.Path.GetFileName(savaFilePath);
+                }
                 // どのファイルあけても、ペンが妙なことにならないように
                 this.canvasView.GetSelectedCanvas().clearMouseEvent();
                 return true;
