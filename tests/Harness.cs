@@ -231,7 +231,13 @@ namespace OpenSTAGEAppPrese.Tests
                     {
                         if (listener != null) listener.PenListenerStop();
                         ZCanvasProperties.IsUpdate = false;
+                        // Mono drops the closed window's WM_QUIT if the window is gone before it is read: post one
+                        // through a window that stays
+                        IntPtr stays = new Control().Handle;
                         Form.Close();
+                        Type ui = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI");
+                        ui.GetMethod("PostMessage", BindingFlags.Static | BindingFlags.NonPublic, null, new[] { typeof(IntPtr), typeof(Form).Assembly.GetType("System.Windows.Forms.Msg"), typeof(IntPtr), typeof(IntPtr) }, null)
+                            .Invoke(null, new object[] { stays, 0x12, IntPtr.Zero, IntPtr.Zero });
                     }));
                 }
                 catch (Exception)
