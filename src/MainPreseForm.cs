@@ -575,8 +575,8 @@ namespace iwb.OpenSTAGEAppPrese
             {
                 return false;
             }
-            float w = (float)PADFileInfo.DocCameraArea.width / canvasView.SelectedCanvasW_85;
-            float h = (float)PADFileInfo.DocCameraArea.height / canvasView.SelectedCanvasH_85;
+            float w = PADFileInfo.DocCameraArea.width / canvasView.SelectedCanvasW_85;
+            float h = PADFileInfo.DocCameraArea.height / canvasView.SelectedCanvasH_85;
 
             moveX = (int)((moveX - PADFileInfo.DocCameraAreaLeft * 8) / w);
             moveY = (int)((moveY - PADFileInfo.DocCameraAreaTop * 8) / h);
@@ -2510,7 +2510,7 @@ namespace iwb.OpenSTAGEAppPrese
                 string filePath = "";
                 try
                 {
-                    filePath = GetSaveFilePath(((Control)canvasView).Name);
+                    filePath = GetSaveFilePath(canvasView.Name);
                     // 保存
                     save = SavePPG(canvasView, filePath);
                 }
@@ -2591,7 +2591,7 @@ namespace iwb.OpenSTAGEAppPrese
                 string sfn = "_" + DateTime.Now.ToString("HHmmssfff");
                 sfd.InitialDirectory = _ppgDir;
                 sfd.DefaultExt = "png";
-                sfd.FileName = ((Control)canvasView).Name;
+                sfd.FileName = canvasView.Name;
                 sfd.Filter = "png file(*.png)|*.png|jpg file(*.jpg)|*.jpg|bmp file(*.bmp)|*.bmp";
                 _isShowDialog = true;
                 if (sfd.ShowDialog(this) == DialogResult.OK)
@@ -2653,7 +2653,7 @@ namespace iwb.OpenSTAGEAppPrese
                 SaveFileDialog sfd = new SaveFileDialog();
                 sfd.InitialDirectory = _ppgDir;
                 sfd.DefaultExt = "png";
-                sfd.FileName = ((Control)canvasView).Name + "_" + DateTime.Now.ToString("HHmmssfff") + "_" + String.Format("{0:000}", canvasView.SelectedCanvasIndex + 1);
+                sfd.FileName = canvasView.Name + "_" + DateTime.Now.ToString("HHmmssfff") + "_" + String.Format("{0:000}", canvasView.SelectedCanvasIndex + 1);
                 sfd.Filter = "png file(*.png)|*.png|jpg file(*.jpg)|*.jpg|bmp file(*.bmp)|*.bmp";
                 _isShowDialog = true;
                 if (sfd.ShowDialog(this) == DialogResult.OK)
@@ -2855,7 +2855,7 @@ namespace iwb.OpenSTAGEAppPrese
                 if (result == DialogResult.Yes)
                 {
                     // ファイルを保存
-                    ZCanvasProperties.IsUpdate = !SavePPG(canvasView, GetSaveFilePath(((Control)canvasView).Name));
+                    ZCanvasProperties.IsUpdate = !SavePPG(canvasView, GetSaveFilePath(canvasView.Name));
                     if (ZCanvasProperties.IsUpdate)
                     {
                         return false;
@@ -3518,7 +3518,7 @@ namespace iwb.OpenSTAGEAppPrese
                     if (result == DialogResult.Yes)
                     {
                         // ファイルを保存
-                        if (!SavePPG(canvasView, GetSaveFilePath(((Control)canvasView).Name)))
+                        if (!SavePPG(canvasView, GetSaveFilePath(canvasView.Name)))
                         {
                             return false;
                         }
