@@ -1200,8 +1200,8 @@ namespace iwb.OpenSTAGEAppPrese
             _hoverCursors[penSerial].setCursorColor(cursorColor);
 
             Point canvasPosition = targetPreseCanvas.PointToScreen(new Point(0, 0));
-            _hoverCursors[penSerial].setLocation(canvasPosition.X + (int)((x * (targetPreseCanvas.ResolutionW / 677.28f) + ZCanvasProperties.offsetX) * targetPreseCanvas.Zoom) - _hoverCursors[penSerial].getCursorWidth() / 2,
-                canvasPosition.Y + (int)((y * (targetPreseCanvas.ResolutionH / 677.28f) + ZCanvasProperties.offsetY) * targetPreseCanvas.Zoom) - _hoverCursors[penSerial].getCursorHeight() / 2);
+            _hoverCursors[penSerial].setLocation(canvasPosition.X + (int)((x * (targetPreseCanvas.ResolutionW / ZCanvas.PEN_UNITS_PER_INCH) + ZCanvasProperties.offsetX) * targetPreseCanvas.Zoom) - _hoverCursors[penSerial].getCursorWidth() / 2,
+                canvasPosition.Y + (int)((y * (targetPreseCanvas.ResolutionH / ZCanvas.PEN_UNITS_PER_INCH) + ZCanvasProperties.offsetY) * targetPreseCanvas.Zoom) - _hoverCursors[penSerial].getCursorHeight() / 2);
 
 
             if (isAdd)

@@ -91,7 +91,7 @@ namespace iwb.OpenSTAGEAppPreseControl
         /// </summary>
         public float SelectedCanvasW_85
         {
-            get { ZCanvas c = GetSelectedCanvas(); return c.BaseImgSize.Width * 677.28f / c.ResolutionW; }
+            get { ZCanvas c = GetSelectedCanvas(); return c.BaseImgSize.Width * ZCanvas.PEN_UNITS_PER_INCH / c.ResolutionW; }
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace iwb.OpenSTAGEAppPreseControl
         /// </summary>
         public float SelectedCanvasH_85
         {
-            get { ZCanvas c = GetSelectedCanvas(); return c.BaseImgSize.Height * 677.28f / c.ResolutionH; }
+            get { ZCanvas c = GetSelectedCanvas(); return c.BaseImgSize.Height * ZCanvas.PEN_UNITS_PER_INCH / c.ResolutionH; }
         }
 
         /// <summary>選択ページを返します。ページが無ければ null です。</summary>

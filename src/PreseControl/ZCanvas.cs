@@ -16,7 +16,7 @@ namespace iwb.OpenSTAGEAppPreseControl
     public class ZCanvas : Control
     {
         /// <summary>ペン座標の1インチあたりの単位数です。</summary>
-        private const float PEN_UNITS_PER_INCH = 677.28f;
+        public const float PEN_UNITS_PER_INCH = 677.28f;
 
         /// <summary>ページアドレス（"a.b.c.d"）です。</summary>
         public string PageName;
