@@ -727,16 +727,9 @@ namespace iwb.OpenSTAGEAppPrese
         /// <returns></returns>
         private static bool IsContainState(Point point, Control ctrl, Rectangle rect)
         {
-            Point scrPoint = point;
-            Point localPoint = ctrl.PointToClient(scrPoint);
+            Point localPoint = ctrl.PointToClient(point);
 
-            bool retVisible = rect.Contains(localPoint);
-
-            string message = string.Format("{0}\n{1} － {2}",
-                                            rect,
-                                            retVisible ? "内部" : "外部",
-                                            localPoint);
-            return retVisible;
+            return rect.Contains(localPoint);
         }
 
         #endregion
@@ -855,8 +848,7 @@ namespace iwb.OpenSTAGEAppPrese
                     toolBox.ToolBoxActivated += toolBox_Activated;
                 }
 
-                bool ret = false;
-                ret = DataSaved();
+                bool ret = DataSaved();
                 if (!ret)
                 {
                     return CommonProperties.REMOTING_RET_CANCEL;
@@ -3901,7 +3893,7 @@ namespace iwb.OpenSTAGEAppPrese
                 try
                 {
                     //   指定したウィンドウをアクティブにする
-                    Boolean ret1 = BringWindowToTop(targetHandle);
+                    BringWindowToTop(targetHandle);
                 }
                 finally
                 {
