@@ -3495,33 +3495,28 @@ namespace iwb.OpenSTAGEAppPrese
         /// <returns>閉じてよければtrue</returns>
         private bool AllowCloseForm(CanvasView canvasView)
         {
-            try
+            if (canvasView.CanvasList != null && canvasView.CanvasList.Count > 0 && ZCanvasProperties.IsUpdate)
             {
-                if (canvasView.CanvasList != null && canvasView.CanvasList.Count > 0 && ZCanvasProperties.IsUpdate)
+                _isShowDialog = true;
+                DialogResult result = MessageProperties.ShowQuestMessage(IntPtr.Zero, MessageProperties.GetMessage(MessageProperties.MSG_KEYINF_SAVEPPGBEFORECLOSE), MessageBoxButtons.YesNoCancel, this);
+                _isShowDialog = false;
+                if (result == DialogResult.Cancel)
                 {
-                    _isShowDialog = true;
-                    DialogResult result = MessageProperties.ShowQuestMessage(IntPtr.Zero, MessageProperties.GetMessage(MessageProperties.MSG_KEYINF_SAVEPPGBEFORECLOSE), MessageBoxButtons.YesNoCancel, this);
-                    _isShowDialog = false;
-                    if (result == DialogResult.Cancel)
+                    return false;
+                }
+
+                if (result == DialogResult.Yes)
+                {
+                    // ファイルを保存
+                    if (!SavePPG(canvasView, GetSaveFilePath(canvasView.Name)))
                     {
                         return false;
                     }
-
-                    if (result == DialogResult.Yes)
-                    {
-                        // ファイルを保存
-                        if (!SavePPG(canvasView, GetSaveFilePath(canvasView.Name)))
-                        {
-                            return false;
-                        }
-                    }
-
-                    ZCanvasProperties.IsUpdate = false;
                 }
-                return true;
+
+                ZCanvasProperties.IsUpdate = false;
             }
-            finally
-            {}
+            return true;
         }
 
         /// <summary>
