@@ -499,8 +499,8 @@ namespace iwb.OpenSTAGEAppPrese
                 return null;
             }
 
-            String retTemp = null;
-            String retTmp = null;
+            String areaName = null;
+            String eventPenName = null;
 
 
             foreach (Tool tool in m_pInfo.m_toolbar.m_tools)
@@ -513,7 +513,7 @@ namespace iwb.OpenSTAGEAppPrese
                 // 操作指定範囲はEventPenのみ有効
                 if (!string.IsNullOrEmpty(tool.m_name) && tool.m_name.IndexOf("EventPen") >= 0)
                 {
-                    retTmp = (tool.m_name);
+                    eventPenName = tool.m_name;
                 }
                 else
                 {
@@ -522,20 +522,20 @@ namespace iwb.OpenSTAGEAppPrese
                     {
                         if (_studentAreas.Contains(tool.m_name))
                         {
-                            retTemp = (tool.m_name);
+                            areaName = tool.m_name;
                         }
                     }
                     else
                     {
-                        retTemp = (tool.m_name);
+                        areaName = tool.m_name;
                     }
                 }
             }
-            if (isMouseMode && !string.IsNullOrEmpty(retTmp))
+            if (isMouseMode && !string.IsNullOrEmpty(eventPenName))
             {
-                return retTmp;
+                return eventPenName;
             }
-            return retTemp;
+            return areaName;
         }
 
         private void setStudentAreas(iwb.MouseControl.AppConfig.ActionArea[] areas)
@@ -3795,9 +3795,9 @@ namespace iwb.OpenSTAGEAppPrese
 
                 //格納されているファイルを抽出
                 // Mono は検索パターンの大文字小文字を区別するため、すべて取得して下の正規表現で絞る
-                List<string> _fileInfos = new List<string>(Directory.GetFiles(directoryPath, "*"));
+                List<string> filePaths = new List<string>(Directory.GetFiles(directoryPath, "*"));
 
-                if (_fileInfos == null || _fileInfos.Count == 0)
+                if (filePaths == null || filePaths.Count == 0)
                 {
                     fileSystemWatcher1.EnableRaisingEvents = true;
                     return;
@@ -3805,9 +3805,9 @@ namespace iwb.OpenSTAGEAppPrese
 
 
                 //ファイル名順にソート
-                _fileInfos.Sort();
+                filePaths.Sort();
 
-                foreach (String jpegPath in _fileInfos)
+                foreach (String jpegPath in filePaths)
                 {
                     if (!Regex.IsMatch(jpegPath, @"(\.JPG)$", RegexOptions.IgnoreCase))
                     {
