@@ -143,16 +143,16 @@ namespace iwb.MouseControl
             });
         }
 
-        internal void PenDown(string s, string p, int x, int y) { raisePen(() => PenDownEvent(s, p, x, y)); }
-        internal void PenMove(string s, string p, int x, int y) { raisePen(() => PenMoveEvent(s, p, x, y)); }
-        internal void PenUp(string s, string p, int x, int y) { raisePen(() => PenUpEvent(s, p, x, y)); }
-        internal void Hover(string s, string p, int x, int y) { raisePen(() => HoverEvent(s, p, x, y)); }
+        internal void PenDown(string penSerial, string page, int x, int y) { raisePen(() => PenDownEvent(penSerial, page, x, y)); }
+        internal void PenMove(string penSerial, string page, int x, int y) { raisePen(() => PenMoveEvent(penSerial, page, x, y)); }
+        internal void PenUp(string penSerial, string page, int x, int y) { raisePen(() => PenUpEvent(penSerial, page, x, y)); }
+        internal void Hover(string penSerial, string page, int x, int y) { raisePen(() => HoverEvent(penSerial, page, x, y)); }
         internal void AppClosed() { OnUi(() => { AppClosedEvent(); return 0; }); }
         internal int AppNotSelected() { return OnUi(() => AppNotSelectedEvent()); }
         internal int AppSaved() { return OnUi(() => AppSavedEvent()); }
         internal void AppSelected(string path, IntPtr coreHandle) { OnUi(() => { AppSelectedEvent(path, coreHandle); return 0; }); }
         internal void Iconified() { OnUi(() => { IconifiedEvent(); return 0; }); }
-        internal int IsMouseEmulation(string s, string p, int x, int y) { return OnUi(() => IsMouseEmulationEvent(s, p, x, y)); }
+        internal int IsMouseEmulation(string penSerial, string page, int x, int y) { return OnUi(() => IsMouseEmulationEvent(penSerial, page, x, y)); }
         internal void Minimized() { OnUi(() => { MinimizedEvent(); return 0; }); }
         internal void AppShown() { OnUi(() => { AppShownEvent(); return 0; }); }
     }
